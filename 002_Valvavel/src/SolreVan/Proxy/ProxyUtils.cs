@@ -1,0 +1,100 @@
+using System;
+using System.Net;
+using Microsoft.Win32;
+
+namespace SolreVan.Proxy
+{
+    public class ProxyUtils
+    {
+        private const string testUrl = "http://www.vendor.example";
+        private const string InternetSettings = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
+
+        private ProxyUtils()
+        {
+        }
+        private static string GetRegValue(string key)
+        {
+            RegistryKey internetSettings = Registry.CurrentUser.OpenSubKey(InternetSettings, false);
+
+            if (internetSettings != null)
+            {
+                object key2 = internetSettings.GetValue(key);
+                if (key2 != null)
+                {
+                    return key2.ToString();
+                }
+            }
+
+            return "";
+        }
+
+        public static bool HasProxy
+        {
+            get
+            {
+                return GetRegValue("ProxyEnable") == "1";
+            }
+        }
+
+        public static bool BypassOnLocal
+        {
+            get
+            {
+                return GetRegValue("ProxyOverride").Contains("<local>");
+            }
+        }
+
+        public static string ProxyUrl
+        {
+            get
+            {
+                string proxyUrl = GetRegValue("ProxyServer");
+                if (proxyUrl.Contains(";"))
+                {
+                    if (!proxyUrl.Contains("http="))
+                    {
+                        return "";
+                    }
+
+                    try
+                    {
+                        return proxyUrl.Substring(5, proxyUrl.IndexOf(";") - 5);
+                    }
+                    catch
+                    {
+                    }
+
+                    return "";
+
+                }
+
+                return proxyUrl;
+            }
+        }
+
+        public static string Domain
+        {
+            get
+            {
+                return CredentialCache.DefaultNetworkCredentials.Domain;
+            }
+        }
+
+        public static string UserName
+        {
+            get
+            {
+                return CredentialCache.DefaultNetworkCredentials.UserName;
+            }
+        }
+
+        public static string Password
+        {
+            get
+            {
+                return CredentialCache.DefaultNetworkCredentials.Password;
+            }
+        }
+    }
+
+}

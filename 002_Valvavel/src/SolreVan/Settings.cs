@@ -1,0 +1,20 @@
+using System.Configuration;
+using System.ComponentModel;
+
+namespace SolreVan
+{
+    internal sealed class Settings
+    {
+        public Settings()
+        {
+        }
+
+        private void SettingChangingEventHandler(object sender, System.Configuration.SettingChangingEventArgs e)
+        {
+        }
+
+        private void SettingsSavingEventHandler(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using AldeVel.Models.Settings;
+using AldeVel.Services.IWinService;
+using Valvavel.Utils;
+using System.Collections.Concurrent;
+
+namespace Valvavel.Server.Configuration
+{
+    public enum FOLDERS { Configuration, Log, Temp, Running, Www, Sites, Tools, Templates, Plugins, Playlist, Upload, ScreenLayoutThumbnails, LayerThumbnails, PlayerThumbnails, ScreenThumbnails, MediaThumbnails, Resources, BookingThumbnails, FeedThumbnails, ScreenLayoutThemeThumbnails, SiteThemeThumbnails, PlayerPackages, PlayerLogs }
+}

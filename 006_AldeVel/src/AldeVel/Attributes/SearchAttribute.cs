@@ -1,0 +1,14 @@
+using System;
+
+namespace AldeVel.Attributes
+{
+    /// <summary>
+    /// A marker attribute with no data.
+    /// </summary>
+    public class SearchAttribute : Attribute
+    {
+        public SearchAttribute()
+        {
+        }
+    }
+}

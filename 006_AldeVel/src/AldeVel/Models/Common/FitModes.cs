@@ -1,0 +1,12 @@
+namespace AldeVel.Models.Common
+{
+	/// <summary>
+	/// How content is scaled to fit its area: meet, fill or crop.
+	/// </summary>
+	public enum FitModes
+	{
+		Meet,
+		Fill,
+		Crop
+	}
+}

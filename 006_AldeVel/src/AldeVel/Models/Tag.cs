@@ -1,0 +1,14 @@
+using AldeVel.Models.Base;
+
+namespace AldeVel.Models
+{
+    /// <summary>
+    /// A tag carries only what Resource provides.
+    /// </summary>
+    public class Tag : Resource 
+    {
+        public Tag() : base() 
+        { 
+        }
+    }
+}

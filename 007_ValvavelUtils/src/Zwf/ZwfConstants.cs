@@ -1,0 +1,7 @@
+namespace Valvavel.Utils.Zwf
+{
+    public class ZwfConstants
+    {
+        public static readonly string SettingsFileName = "settings.xml";
+    }
+}
