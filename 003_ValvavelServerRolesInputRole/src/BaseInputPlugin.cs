@@ -56,7 +56,7 @@ namespace Valvavel.Server.Roles.InputRole
         {
             get
             {
-                return ServerConfiguration.Instance.StorageSettings.GetFolder(FOLDERS.TEMP).FullName;
+                return ServerConfiguration.Instance.StorageSettings.GetFolder(FOLDERS.Temp).FullName;
             }
         }
 

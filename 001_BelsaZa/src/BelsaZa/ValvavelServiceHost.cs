@@ -3,7 +3,6 @@ using SolreVan.Configuration;
 using System;
 using System.ServiceProcess;
 using System.ServiceModel;
-using SolreVan.Model;
 using System.IO;
 using System.Threading;
 
@@ -11,7 +10,7 @@ namespace BelsaZa
 {
     public class ValvavelServiceHost : CmdLineService<object>
     {
-        public static Core.Core.Server Server;
+        public static SolreVan.Core.Server Server;
 
         public override string ServiceName => "BelsaZa 10";
 
@@ -31,7 +30,7 @@ namespace BelsaZa
         public static void StartServer()
         {
             var port = ServerConfiguration.Instance.ServerConnectionSettings.Port;
-            Server = new Core.Core.Server();
+            Server = new SolreVan.Core.Server();
             Server.Start();
         }
 

@@ -240,8 +240,8 @@ namespace SolreVan
 
         private void UpgradeService()
         {
-            log.Info("ServiceType " + AldeVel.Models.ServiceType.SyncClient);
-            var msiInfo = AsyncContext.Run(() => _publisherService.GetLatestServiceVersion(ServiceType.SyncClient.ToString(), new System.Threading.CancellationToken()));
+            log.Info("ServiceType " + AldeVel.Models.ServiceType.Sync);
+            var msiInfo = AsyncContext.Run(() => _publisherService.GetLatestServiceVersion(ServiceType.Sync.ToString(), new System.Threading.CancellationToken()));
             if (msiInfo == null)
             {
                 log.Warn("Could not find any matching version on server, will abort upgrade");
@@ -328,7 +328,7 @@ namespace SolreVan
         }
         private void HandleEvent(ServiceEventTypes eventType)
         {
-            if (eventType == ServiceEventTypes.Updated)
+            if (eventType == ServiceEventTypes.ServiceChanged)
             {
                 jobList.Enqueue(RUN_MODE.UPDATE);
             }
@@ -340,11 +340,11 @@ namespace SolreVan
             {
                 jobList.Enqueue(RUN_MODE.DATA_SOURCES_CHANGED);
             }
-            else if (eventType == ServiceEventTypes.RestartService)
+            else if (eventType == ServiceEventTypes.ServiceRestart)
             {
                 jobList.Enqueue(RUN_MODE.SERVER_RESTART);
             }
-            else if (eventType == ServiceEventTypes.UpgradeService)
+            else if (eventType == ServiceEventTypes.ServiceUpgrade)
             {
                 jobList.Enqueue(RUN_MODE.SERVER_UPGRADE);
             }
@@ -352,11 +352,11 @@ namespace SolreVan
             {
                 jobList.Enqueue(RUN_MODE.UPDATE_PLAYER_PACKAGE);
             }
-            else if (eventType == ServiceEventTypes.Pause)
+            else if (eventType == ServiceEventTypes.TurnOffServerStatus)
             {
                 Core.Server.ServiceStatus = false;
             }
-            else if (eventType == ServiceEventTypes.Resume)
+            else if (eventType == ServiceEventTypes.TurnOnServerStatus)
             {
                 Core.Server.ServiceStatus = true;
             }

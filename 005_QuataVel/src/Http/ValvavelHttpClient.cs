@@ -45,7 +45,7 @@ namespace QuataVel.Http
             // a random jitter keeps concurrent retries from hitting the server at the same moment
             var jitterier = new Random();
 
-            return Policy.HandleTransientHttpError()
+            return HttpPolicyExtensions.HandleTransientHttpError()
                          .WaitAndRetryAsync(3, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
                                                                + TimeSpan.FromMilliseconds(jitterier.Next(0, 100)));
         }

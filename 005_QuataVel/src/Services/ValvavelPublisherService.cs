@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using log4net;
 using Newtonsoft.Json;
 using Valvavel.Shared.Enums;
+using MediaStatuses = Valvavel.Shared.Enums.MediaStatuses;
 using Valvavel.Shared.Expansions;
 using Valvavel.Shared.Models.Server.Media.In;
 using Valvavel.Shared.Models.Server.Media.Out;

@@ -1,6 +1,5 @@
 using System.IO;
 using Valvavel.Utils.Zwf.Feed;
-using Valvavel.Utils.Zwf.SxmlDocument;
 
 namespace Valvavel.Utils.Zwf
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Valvavel.Utils.Zwf.Feed;
-using Valvavel.Utils.Zwf.SxmlDocument;
 using AldeVel.Models.Settings;
 
 namespace Valvavel.Utils.Zwf

@@ -38,7 +38,7 @@ namespace SolreVan.Configuration
         {
             get
             {
-                return Utils.Tools.IPUtils.GetMyIp();
+                return Valvavel.Utils.Tools.IPUtils.GetMyIp();
             }
         }
 

@@ -81,7 +81,7 @@ namespace SolreVan.Configuration
         }
 
         [JsonIgnore]
-        public string Configuration => Constants.CONFIG_FOLDER;
+        public string Configuration => Valvavel.Utils.Constants.CONFIG_FOLDER;
 
         /// <summary>
         /// Plugins are loaded from the running directory and have no setting of their own.

@@ -3,11 +3,9 @@ using Newtonsoft.Json;
 using Nito.AsyncEx;
 using Valvavel.Contracts.Server;
 using SolreVan.Configuration;
-using SolreVan.Helpers;
 using QuataVel.Services.Interfaces;
 using Valvavel.Shared.Enums;
-using Valvavel.Shared.Excpetions;
-using Valvavel.Shared.Helpers;
+using MediaStatuses = Valvavel.Shared.Enums.MediaStatuses;
 using Valvavel.Shared.Models.Server.Media.Out;
 using System;
 using System.Collections.Generic;
@@ -15,8 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Timers;
-using SS10ApiModels;
-using SS10Shared.Models.Events;
 using AldeVel.Models;
 using AldeVel.Models.Events;
 using AldeVel.Models.Settings;
@@ -269,7 +265,7 @@ namespace SolreVan.Contract
 
                 var uploadMedia = new Media()
                 {
-                    MediaType = AldeVel.Models.MediaTypes.Auto,
+                    MediaType = AldeVel.Models.MediaTypes.Unknown,
                     Name = file.Name,
                     Path = file.FullName,
                     Folder = folder
@@ -524,7 +520,7 @@ namespace SolreVan.Contract
 
             // The server call is made outside the lock so a slow request does not block other
             // cache users.
-            var folder = AsyncContext.Run(() => ValvavelPublisherService.GetResource<MediaFolder>(folderId, expandMode: "?$expand=Media($expand=Children,MetaData)"));
+            var folder = AsyncContext.Run(() => ValvavelPublisherService.GetResource<MediaFolder>(folderId, fullExpand: false, query: "?$expand=Media($expand=Children,MetaData)"));
 
             lock (folderContentCache)
             {
@@ -549,7 +545,7 @@ namespace SolreVan.Contract
             var eventType = dataSourceEvent.EventType;
             try
             {
-                if (eventType == DataSourceEventTypes.Change)
+                if (eventType == DataSourceEventTypes.DataSourceChanged)
                 {
                     _log.Info("DataSource Changed Event received");
                     DataSourceChanged();

@@ -3,6 +3,7 @@ using AldeVel.Models.Base;
 using AldeVel.Models.Events;
 using AldeVel.Models.Playlist;
 using Valvavel.Shared.Enums;
+using MediaStatuses = Valvavel.Shared.Enums.MediaStatuses;
 using Valvavel.Shared.Models.Server.Media.Out;
 using System;
 using System.Collections.Generic;

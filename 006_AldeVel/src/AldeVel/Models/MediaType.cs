@@ -1,4 +1,3 @@
-using AldeVel.Extensions;
 using System;
 using System.Collections.Generic;
 

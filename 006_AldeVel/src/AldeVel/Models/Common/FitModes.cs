@@ -7,6 +7,7 @@ namespace AldeVel.Models.Common
 	{
 		Meet,
 		Fill,
-		Crop
+		Crop,
+		Stretch
 	}
 }

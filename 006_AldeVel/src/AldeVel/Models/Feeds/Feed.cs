@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using AldeVel.Attributes;
 using AldeVel.Models.Base;
 using AldeVel.Models.Settings;
-using AldeVel.Models.Users;
 
 namespace AldeVel.Models.Feeds
 {

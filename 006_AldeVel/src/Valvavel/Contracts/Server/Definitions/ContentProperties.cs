@@ -124,7 +124,7 @@ namespace Valvavel.Contracts.Server.Definitions
             // Int32.MaxValue means no size limit, as set by the UrlReplace constructor, so it is
             // left out of the key.
             if (MaxSize > 0 && MaxSize < Int32.MaxValue) suffix += "s" + MaxSize;
-            if (FitMode != FitModes.stretch) suffix += "m" + FitMode;
+            if (FitMode != FitModes.Stretch) suffix += "m" + FitMode;
 
             // The key is the size, rotation, limit and mode, followed by the user-data hash and
             // flag markers.
