@@ -1,11 +1,4 @@
-using System;
 using System.IO;
-using System.Linq;
-using System.Runtime.Caching;
-using System.Threading;
-using BelsaZa;
-using SolreVan.Configuration;
-using SolreVan.Managers;
 using Xunit;
 
 namespace Backend.Tests
@@ -16,44 +9,18 @@ namespace Backend.Tests
         [Fact]
         public void ConsoleStartWithoutLoginWritesConfigLogsLoadsTheRoleAndWaitsUntilStopped()
         {
-            var running = AppDomain.CurrentDomain.BaseDirectory;
-            File.Delete(Path.Combine(running, "config", "tok.dat"));
-            File.Delete(Path.Combine(running, "config", "service.config"));
-            MemoryCache.Default.Remove("token");
-            ServerConfiguration.Reload();
-
-            var host = new ValvavelServiceHost();
-            host.CmdStart(new[] { "/c" });
-            var log = Path.Combine(running, "logs", "service.log");
-            Wait.Until(() => Wait.Read(log).Contains("Will wait for connection to be ready before starting role: Input"));
-
-            Assert.Contains("Logger initialized and started with Log level: INFO", Wait.Read(log));
-            Assert.Contains("Failed to get new token. No refresh token exists", Wait.Read(log));
-            Assert.Contains("\"Service#Identifier\"", File.ReadAllText(Path.Combine(running, "config", "service.config")));
-            Assert.Equal("Input", RoleManager.Instance.Roles.Single().GetName());
-
-            host.CmdStop();
-            Wait.Until(() => Wait.Read(log).Contains("Stopping role:Input"));
-        }
-    }
-
-    internal static class Wait
-    {
-        public static void Until(Func<bool> condition, int seconds = 30)
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
+            using (ServiceRun.FreshStandIn(signIn: false))
+            using (ServiceRun.Start())
             {
-                if (DateTime.UtcNow > end) throw new TimeoutException("Condition not met in " + seconds + " s");
-                Thread.Sleep(100);
-            }
-        }
+                Wait.ForLog("Will wait for connection to be ready before starting role: Input");
 
-        public static string Read(string path)
-        {
-            if (!File.Exists(path)) return "";
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
-            using (var reader = new StreamReader(stream)) return reader.ReadToEnd();
+                var log = Wait.Read(ServiceRun.Log);
+                Assert.Contains("Logger initialized and started with Log level: INFO", log);
+                Assert.Contains("Loaded role with name Input", log);
+                Assert.Contains("Failed to get new token. No refresh token exists", log);
+                Assert.Contains("\"Service#Identifier\"", File.ReadAllText(Path.Combine(ServiceRun.Folder, "config", "service.config")));
+            }
+            Wait.ForLog("Stopping role:Input");
         }
     }
 }

@@ -1,0 +1,4 @@
+using System.Reflection;
+
+[assembly: AssemblyVersion(SolreVan.Constants.ServerVersion)]
+[assembly: AssemblyFileVersion(SolreVan.Constants.ServerFileVersion)]

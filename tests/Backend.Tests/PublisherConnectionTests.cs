@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using AldeVel.Models.Settings;
+using Newtonsoft.Json.Linq;
+using PublisherStandIn;
+using QuataVel.Helpers;
+using Xunit;
+
+namespace Backend.Tests
+{
+    [Collection("Service")]
+    public class PublisherConnectionTests
+    {
+        private static string Config(string file) => File.ReadAllText(Path.Combine(ServiceRun.Folder, "config", file));
+
+        [Fact]
+        public void SignsInRefreshesTheStoredLoginAndRegistersThenUpdatesOnTheNextStart()
+        {
+            using (var server = ServiceRun.FreshStandIn(signIn: false))
+            {
+                server.Tokens.AccessTokenLifetime = TimeSpan.FromSeconds(60);
+                Program.SignIn(new Uri(server.Root).Port, "sync@example.com");
+                var firstRefreshToken = new TokensRepository().GetStoredToken().RefreshToken;
+                using (ServiceRun.Start())
+                {
+                    Wait.ForLog("Valvavel Sync is registered");
+                }
+                var service = server.Services.Single();
+                Assert.True(server.Tokens.RefreshCount > 0);
+                System.Runtime.Caching.MemoryCache.Default.Remove("token");
+                Assert.NotEqual(firstRefreshToken, new TokensRepository().GetStoredToken().RefreshToken);
+                Assert.Equal("Input", (string)service["Roles"].Single()["Name"]);
+                Assert.StartsWith("<RSAKeyValue>", (string)service["RsaEncryptionPublicKey"]);
+                var settings = new BaseSettings((string)service["Settings"]["Data"]);
+                Assert.Equal("127.0.0.1", settings.GetValue("ServerConnection#Host"));
+                Assert.False(settings.HasValue("Identifier", "Service"));
+
+                using (ServiceRun.Start())
+                {
+                    Wait.Until(() => !ReferenceEquals(server.Services.Single(), service));
+                }
+                Assert.Equal((int)service["Id"], (int)server.Services.Single()["Id"]);
+                Assert.DoesNotContain("Valvavel Sync is registered", Wait.Read(ServiceRun.Log));
+            }
+        }
+    
+        [Fact]
+        public void ServiceEventsUpdateTheConfigAndRoleSettingsAndPauseAndResumeTheService()
+        {
+            using (var server = ServiceRun.FreshStandIn())
+            using (var run = ServiceRun.Start())
+            {
+                Wait.ForLog("Valvavel Sync is registered");
+                var service = server.Services.Single();
+                var serverSettings = new BaseSettings((string)service["Settings"]["Data"]);
+                serverSettings.SetValue("ServerCheckInterval", "00:00:02", "Service");
+                service["Settings"]["Data"] = serverSettings.Data;
+                var roleSettings = new BaseSettings();
+                roleSettings.SetValue("IsActive", "False", "Role");
+                service["Roles"][0]["Settings"]["Data"] = roleSettings.Data;
+
+                Send(server, "ServiceChanged");
+                Wait.Until(() => Config("service.config").Contains("\"00:00:02\""));
+                Wait.Until(() => Config("inputRole.config").Contains("\"False\""));
+                Assert.Contains("\"Identifier\"", Config("BelsaZa.config"));
+
+                Send(server, "TurnOffServerStatus");
+                Wait.Until(() => !run.ServiceStatus);
+                Send(server, "TurnOnServerStatus");
+                Wait.Until(() => run.ServiceStatus);
+            }
+        }
+
+        [Fact]
+        public void ARefusedRegistrationBacksOffInsteadOfRetryingAtOnce()
+        {
+            using (var server = ServiceRun.FreshStandIn())
+            {
+                server.ForbidServices = true;
+                using (ServiceRun.Start())
+                {
+                    Wait.ForLog("Trying again at");
+                    System.Threading.Thread.Sleep(3000);
+                }
+                var log = Wait.Read(ServiceRun.Log);
+                var line = log.Split('\n').Single(l => l.Contains("The server refused to look up this computer's service"));
+                var loggedAt = TimeSpan.Parse(line.Substring(11, 8));
+                var retryAt = TimeSpan.Parse(line.Substring(line.IndexOf("Trying again at ") + 16, 8));
+                Assert.True((retryAt - loggedAt + TimeSpan.FromDays(1)).TotalSeconds % 86400 >= 29, line);
+                Assert.Empty(server.Services);
+            }
+        }
+
+        private static void Send(StandInServer server, string eventType)
+        {
+            Assert.Equal(1, server.Hub.Send((string)server.Services.Single()["Identifier"], "AddServiceEvent",
+                new JObject { ["EventType"] = eventType, ["Identifier"] = server.Services.Single()["Identifier"] }));
+        }
+    }
+}
