@@ -22,6 +22,8 @@ namespace PublisherStandIn
         private readonly object _lock = new object();
         private int _nextId = 1;
 
+        /// <summary>Held while the stand-in changes or reads its state.</summary>
+        public object Sync => _lock;
         public string Root { get; }
         public TokenService Tokens { get; } = new TokenService();
         public Realtime Hub { get; } = new Realtime();

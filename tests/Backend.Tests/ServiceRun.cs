@@ -76,11 +76,17 @@ namespace Backend.Tests
         public static void Until(Func<bool> condition, int seconds = 60)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
+            while (!Holds(condition))
             {
                 if (DateTime.UtcNow > end) throw new TimeoutException("Condition not met in " + seconds + " s");
                 Thread.Sleep(100);
             }
+        }
+
+        private static bool Holds(Func<bool> condition)
+        {
+            try { return condition(); }
+            catch (Exception) { return false; }
         }
 
         public static string Read(string path)
