@@ -25,7 +25,7 @@ namespace RestartService
         /// </summary>
         private static TimeSpan waitTimeout = new TimeSpan(0, 10, 0);
         private static String msiUpgradeCode = "{EEC5C3B8-4D69-47BB-BF78-5288D53D6E3D}";
-        private const String serviceName = "Valvavel Sync 10";
+        private const String serviceName = "BelsaZa 10";
 
         [DllImport("msi.dll", EntryPoint = "MsiEnumRelatedProducts")]
         static extern uint MsiEnumRelatedProducts(string UpgradeCode, uint Reserved, uint Index, [Out] StringBuilder ProductCode);
@@ -556,7 +556,7 @@ namespace RestartService
             String serviceInstallationDirectory = null;
             // The match is on DisplayName, not the short service name. If several services match,
             // the last one wins.
-            using (var searcher = new ManagementObjectSearcher("SELECT * from Win32_Service where DisplayName =\"" + serviceName + "\""))
+            using (var searcher = new ManagementObjectSearcher("SELECT * from Win32_Service where Name =\"" + serviceName + "\""))
             {
                 foreach (ManagementObject serviceObject in searcher.Get())
                 {

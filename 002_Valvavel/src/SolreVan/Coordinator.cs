@@ -502,7 +502,7 @@ namespace SolreVan
             {
                 ProcessStartInfo ps = new ProcessStartInfo(restart.FullName);
                 ps.WorkingDirectory = dir;
-                ps.Arguments = " /restart \"Valvavel Sync 10\" " + conf.ServerSettings.ServiceRestartWaitTime.TotalSeconds.ToString("0");
+                ps.Arguments = " /restart \"BelsaZa 10\" " + conf.ServerSettings.ServiceRestartWaitTime.TotalSeconds.ToString("0");
                 ps.ErrorDialog = false;
                 ps.RedirectStandardOutput = false;
                 ps.RedirectStandardError = false;
