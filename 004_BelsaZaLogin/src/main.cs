@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using Valvavel;
 using log4net;
 using Valvavel.Contracts.Server;
-using Valvavel.Server.Configuration;
+using SolreVan.Configuration;
 using AldeVel.Models;
 using AldeVel.Models.Base;
 using AldeVel.Models.Playlist;
@@ -70,7 +70,7 @@ namespace BelsaZaLogin
             screens = connection.GetResources<Screen>();
             for (int j = 0; j < screens.Count; j++)
             {
-                Screen one = connection.GetResource<Screen>(screens[j].Id, silent: true);
+                Screen one = connection.GetResource<Screen>(screens[j].Id);
                 // A screen counts as linked only if its primary layer has a segment named
                 // SYNC_FAVOURITE_FOLDER_BOOKING inside this fixed date window. This costs two
                 // server calls per screen, so load time grows with the screen count.
@@ -172,8 +172,8 @@ namespace BelsaZaLogin
             }
             if (check)
             {
-                var ds = connection.GetResource<DataSource>(dataSource.Id, silent: true);
-                var mf = connection.GetResource<MediaFolder>(ds.MediaLibraryFolder.Id, silent: true);
+                var ds = connection.GetResource<DataSource>(dataSource.Id);
+                var mf = connection.GetResource<MediaFolder>(ds.MediaLibraryFolder.Id);
                 List<MediaBookingElement> ani = new List<MediaBookingElement>();
                 // The folder is booked as a single element lasting one hour, and the booking uses
                 // the folder item's own media type.
@@ -197,12 +197,12 @@ namespace BelsaZaLogin
                         if (screen.Name == enableScreen[i])
                         {
                             string sync = "SYNC_FAVOURITE_FOLDER_BOOKING";
-                            Screen sc = connection.GetResource<Screen>(screen.Id, silent: true);
-                            Player pl = connection.GetResource<Player>(sc.Player.Id, silent: true);
+                            Screen sc = connection.GetResource<Screen>(screen.Id);
+                            Player pl = connection.GetResource<Player>(sc.Player.Id);
                             List<Layer> la = new List<Layer>();
                             if (pl.Screens.Count != 0 && pl.Screens[0].ScreenLayers.Count != 0)
                             {
-                                ScreenLayer sl = pl.Screens[0].ScreenLayers.FirstOrDefault(a1 => a1.LayerProfile.ProfileType == LayerProfileTypes.Display);
+                                ScreenLayer sl = pl.Screens[0].ScreenLayers.FirstOrDefault(a1 => a1.LayerProfile.ProfileType == LayerProfileTypes.Primary);
 
                                 la.Add(sl.Layer);
 
@@ -225,13 +225,13 @@ namespace BelsaZaLogin
                     {
                         if (screen.Name == disableScreen[i])
                         {
-                            Screen sc = connection.GetResource<Screen>(screen.Id, silent: true);
+                            Screen sc = connection.GetResource<Screen>(screen.Id);
                             var result1 = connection.GetLayerBookingSegments(new List<int> { (int)sc.PrimaryLayerId }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(a1 => a1.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
                             if (result1.Count != 0)
                             {
                                 // Only the first matching booking per unchosen screen is removed.
                                 // Failures are not silenced, because silent is false.
-                                connection.DeleteResource<Booking>(result1[0].Id, silent: false);
+                                connection.DeleteResource<Booking>(result1[0].Id);
                             }
                         }
                     }
@@ -242,13 +242,13 @@ namespace BelsaZaLogin
             {
                 for (int i = 0; i < screens.Count; i++)
                 {
-                    Screen sc = connection.GetResource<Screen>(screens[i].Id, silent: true);
+                    Screen sc = connection.GetResource<Screen>(screens[i].Id);
                     // This branch runs when nothing is chosen. It queries all bookings rather than
                     // the current screen's. Each pass deletes the first remaining one with that
                     // name and Status 0, so at most one is removed per screen.
                     var result1 = connection.GetResources<Booking>().Where(a1 => a1.Name == "SYNC_FAVOURITE_FOLDER_BOOKING" && a1.Status == 0).ToList();
                     if (result1.Count != 0)
-                        connection.DeleteResource<Booking>(result1[0].Id, silent: false);
+                        connection.DeleteResource<Booking>(result1[0].Id);
                 }
                 MessageBox.Show("No screens are now connected to your Sync Folder");
             }

@@ -1,5 +1,4 @@
 using AldeVel.Models.Settings;
-using AldeVel.Services.IWinService;
 using Valvavel.Utils;
 using System.Collections.Concurrent;
 

@@ -3,7 +3,6 @@ using AldeVel.Models.Settings;
 using System;
 using System.IO;
 using System.Reflection;
-using Microsoft.WindowsAzure.Storage.Blob;
 
 namespace Valvavel.Server.Configuration
 {

@@ -14,7 +14,6 @@ using Newtonsoft.Json;
 
 using log4net;
 
-using Valvavel.Update.Client;
 using Valvavel.Utils.Configuration;
 using Valvavel.Utils.Tools;
 using System.Security.Policy;

@@ -1,6 +1,5 @@
 using AldeVel.Models.Base;
 using AldeVel.Models.Settings;
-using AldeVel.Utils;
 
 namespace Valvavel.Server.Configuration
 {
