@@ -26,12 +26,7 @@ namespace PublisherStandIn
         /// <summary>Data sources each service has connected on the hub and not disconnected.</summary>
         public Dictionary<string, HashSet<string>> ConnectedDataSources { get; } = new Dictionary<string, HashSet<string>>();
 
-        public TimeSpan PollTimeout { get; set; } = TimeSpan.FromSeconds(10);
-
-        public bool IsConnected(string identifier)
-        {
-            lock (_connections) return _connections.Values.Any(c => c.Identifier == identifier && !c.Closed);
-        }
+        private static readonly TimeSpan PollTimeout = TimeSpan.FromSeconds(10);
 
         /// <summary>
         /// Answers one request under the hub's URL; action is the last path segment (negotiate,

@@ -73,6 +73,23 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void ARefusedRefreshTokenIsLoggedWithTheAnswerAndNothingConnects()
+        {
+            using (var server = ServiceRun.FreshStandIn(signIn: false))
+            {
+                var stale = new TokenService { AccessTokenLifetime = TimeSpan.FromSeconds(-1) }.Grant(
+                    new System.Collections.Generic.Dictionary<string, string> { ["grant_type"] = "password", ["username"] = "x@example.com" });
+                new TokensRepository().StoreValvavelToken(new QuataVel.Http.Models.ValvavelToken((string)stale["access_token"], (string)stale["refresh_token"]));
+                using (ServiceRun.Start())
+                {
+                    Wait.ForLog("Will wait for connection to be ready before starting role: Input");
+                }
+                Assert.Contains("400 from connect/token: {\"error\":\"invalid_grant\"}", Wait.Read(ServiceRun.Log));
+                Assert.Empty(server.Services);
+            }
+        }
+
+        [Fact]
         public void ARefusedRegistrationBacksOffInsteadOfRetryingAtOnce()
         {
             using (var server = ServiceRun.FreshStandIn())

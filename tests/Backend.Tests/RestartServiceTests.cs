@@ -88,13 +88,15 @@ namespace Backend.Tests
             using (ServiceRun.Start())
             {
                 Wait.ForLog("Valvavel Sync is registered");
+                var identifier = (string)server.Services[0]["Identifier"];
+                server.Hub.Send(identifier, "AddServiceEvent", Newtonsoft.Json.Linq.JObject.Parse("{'EventType':'ServiceUpgrade'}"));
+                Wait.ForLog("Could not find any matching version on server, will abort upgrade");
                 lock (server.Sync)
                 {
                     server.MediaBytes[900] = System.Text.Encoding.ASCII.GetBytes("package 10.9");
                     server.ServiceVersions.Add(Newtonsoft.Json.Linq.JObject.Parse(
                         "{'Type':'Sync','Version':'10.9.0','Media':{'MediaUrl':'" + server.Root + "files/900'}}"));
                 }
-                var identifier = (string)server.Services[0]["Identifier"];
                 server.Hub.Send(identifier, "AddServiceEvent", Newtonsoft.Json.Linq.JObject.Parse("{'EventType':'ServiceUpgrade'}"));
                 Wait.Until(() => Calls.Contains("size=12") && Calls.EndsWith("sc start BelsaZa 10\n"));
                 Assert.Contains("Upgrading Valvavel Sync to version 10.9.0", Wait.Read(ServiceRun.Log));
