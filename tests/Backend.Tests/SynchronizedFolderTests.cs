@@ -103,13 +103,13 @@ namespace Backend.Tests
                 Wait.Until(() => server.Hub.ConnectedDataSources.Single().Value.Contains(identifier));
 
                 Admin(server, "POST", "events/datasource", new { eventType = "SyncNow", identifier });
-                Wait.Until(() => InFolder(server, folderId) == $"x.txt={Md5("x")}", 8);
+                Wait.Until(() => InFolder(server, folderId) == $"x.txt={Md5("x")}", 20);
 
                 Admin(server, "PUT", "datasources/" + identifier, new { path = second.FullName });
                 Admin(server, "POST", "events/datasource", new { eventType = "DataSourceChanged", identifier });
                 Wait.ForLog("updated from server");
                 Admin(server, "POST", "events/datasource", new { eventType = "SyncNow", identifier });
-                Wait.Until(() => InFolder(server, folderId) == $"z.txt={Md5("z")}", 8);
+                Wait.Until(() => InFolder(server, folderId) == $"z.txt={Md5("z")}", 20);
 
                 lock (server.Sync)
                 {

@@ -1,7 +1,7 @@
 namespace AldeVel.Models.Common
 {
 	/// <summary>
-	/// How content is scaled to fit its area: meet, fill or crop.
+	/// How content is scaled to fit its area: meet, fill, crop or stretch.
 	/// </summary>
 	public enum FitModes
 	{
