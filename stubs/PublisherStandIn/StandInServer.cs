@@ -76,6 +76,13 @@ namespace PublisherStandIn
                 request.InputStream.CopyTo(memory);
                 body = memory.ToArray();
             }
+            if (path.StartsWith("/files/"))
+            {
+                byte[] file;
+                lock (_lock) MediaBytes.TryGetValue(int.TryParse(path.Substring(7), out var fileId) ? fileId : -1, out file);
+                Answer(context, file == null ? 404 : 200, file ?? new byte[0], "application/octet-stream");
+                return;
+            }
             int status;
             string answer;
             try
@@ -86,15 +93,15 @@ namespace PublisherStandIn
             {
                 (status, answer) = (500, JsonConvert.SerializeObject(e.Message));
             }
+            Answer(context, status, Encoding.UTF8.GetBytes(answer ?? ""), "application/json; charset=utf-8");
+        }
+
+        private static void Answer(HttpListenerContext context, int status, byte[] bytes, string contentType)
+        {
             try
             {
-                var bytes = Encoding.UTF8.GetBytes(answer ?? "");
                 context.Response.StatusCode = status;
-                context.Response.ContentType = status == 200 && path.StartsWith("/files/") ? "application/octet-stream" : "application/json; charset=utf-8";
-                if (path.StartsWith("/files/") && status == 200)
-                {
-                    bytes = MediaBytes[int.Parse(path.Substring(7))];
-                }
+                context.Response.ContentType = contentType;
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
@@ -118,10 +125,6 @@ namespace PublisherStandIn
             if (path.StartsWith("/standin/"))
             {
                 lock (_lock) return Admin(method, path.Substring(9), query, body, text);
-            }
-            if (path.StartsWith("/files/"))
-            {
-                lock (_lock) return MediaBytes.ContainsKey(int.TryParse(path.Substring(7), out var fileId) ? fileId : -1) ? (200, "") : (404, "");
             }
             if (!Tokens.IsAuthorized(authorization))
             {
@@ -236,16 +239,16 @@ namespace PublisherStandIn
                     result[property.Name] = property.Value.DeepClone();
                 }
             }
-            if (names.Contains("DataSources") && entity["Plugins"] != null)
+            if (names.Contains("DataSources") && Services.Contains(entity))
             {
                 result["DataSources"] = new JArray(DataSources.Where(d => (string)d["ServiceIdentifier"] == (string)entity["Identifier"]).Select(d => Project(d, null)));
             }
-            if (names.Contains("Service") && entity["ServiceIdentifier"] != null)
+            if (names.Contains("Service") && DataSources.Contains(entity))
             {
                 var service = Services.FirstOrDefault(s => (string)s["Identifier"] == (string)entity["ServiceIdentifier"]);
                 result["Service"] = service == null ? null : Project(service, null);
             }
-            if (names.Contains("Media") && entity["Media"] == null && Folders.Contains(entity))
+            if (names.Contains("Media") && Folders.Contains(entity))
             {
                 result["Media"] = new JArray(Media.Where(x => (int)x["FolderId"] == (int)entity["Id"]).Select(x => Project(x, "MetaData,Children")));
             }

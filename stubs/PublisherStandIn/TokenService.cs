@@ -28,9 +28,10 @@ namespace PublisherStandIn
             lock (_refreshTokens)
             {
                 form.TryGetValue("grant_type", out var grant);
-                string email;
-                if (grant == "password" && form.TryGetValue("username", out email) && !String.IsNullOrEmpty(email))
+                string email = null;
+                if (grant == "password")
                 {
+                    form.TryGetValue("username", out email);
                 }
                 else if (grant == "refresh_token" && form.TryGetValue("refresh_token", out var refresh) && refresh != null
                          && _refreshTokens.TryGetValue(refresh, out email))
@@ -38,7 +39,7 @@ namespace PublisherStandIn
                     _refreshTokens.Remove(refresh);
                     RefreshCount++;
                 }
-                else
+                if (String.IsNullOrEmpty(email))
                 {
                     return null;
                 }
