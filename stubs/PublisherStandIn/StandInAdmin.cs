@@ -5,7 +5,8 @@
 //                                          source with its own media folder, settings from the plugin's template
 //   PUT    datasources/{identifier}       {"name"?,"path"?,"synchFrequency"?}
 //   DELETE datasources/{identifier}
-//   PUT    services/{identifier}/settings {"Category#Name": "value", ...}
+//   PUT    services/{identifier}/settings {"Category#Name": "value", ...}; also
+//          services/{identifier}/plugins/{module}/settings and services/{identifier}/roles/{name}/settings
 //   POST   events/service                 {"eventType","service"?}: AddServiceEvent to the connected service
 //   POST   events/datasource              {"eventType","identifier"}: AddDataSourceEvent to its service
 //   PUT    forbid                         {"services": true|false}: answer 403 on /api/services
@@ -48,15 +49,20 @@ namespace PublisherStandIn
                     ChangeDataSource(dataSource, input);
                     return Json(dataSource);
                 case "PUT services":
-                    var service = Services.FirstOrDefault(s => (string)s["Identifier"] == parts[1]);
-                    if (service == null) return (404, "");
-                    var settings = new BaseSettings((string)service["Settings"]?["Data"]);
+                    var owner = Services.FirstOrDefault(s => (string)s["Identifier"] == parts[1]);
+                    if (owner != null && parts.Length == 5)
+                    {
+                        owner = (JObject)((JArray)owner[parts[2] == "plugins" ? "Plugins" : "Roles"])?
+                            .FirstOrDefault(p => (string)p[parts[2] == "plugins" ? "ModuleName" : "Name"] == parts[3]);
+                    }
+                    if (owner == null) return (404, "");
+                    var settings = new BaseSettings((string)owner["Settings"]?["Data"]);
                     foreach (var property in input.Properties())
                     {
                         settings.SetValue(property.Name, (string)property.Value);
                     }
-                    service["Settings"] = new JObject { ["Id"] = 0, ["Data"] = settings.Data };
-                    return Json(service);
+                    owner["Settings"] = new JObject { ["Id"] = 0, ["Data"] = settings.Data };
+                    return Json(owner);
                 case "POST events":
                     var isService = parts[1] == "service";
                     var target = isService ? ServiceIdentifier((string)input["service"])

@@ -52,13 +52,9 @@ namespace Backend.Tests
             using (var run = ServiceRun.Start())
             {
                 Wait.ForLog("Valvavel Sync is registered");
-                var service = server.Services.Single();
-                var serverSettings = new BaseSettings((string)service["Settings"]["Data"]);
-                serverSettings.SetValue("ServerCheckInterval", "00:00:02", "Service");
-                service["Settings"]["Data"] = serverSettings.Data;
-                var roleSettings = new BaseSettings();
-                roleSettings.SetValue("IsActive", "False", "Role");
-                service["Roles"][0]["Settings"]["Data"] = roleSettings.Data;
+                var services = "services/" + server.Services.Single()["Identifier"];
+                ServiceRun.Admin(server, "PUT", services + "/settings", new JObject { ["Service#ServerCheckInterval"] = "00:00:02" });
+                ServiceRun.Admin(server, "PUT", services + "/roles/Input/settings", new JObject { ["Role#IsActive"] = "False" });
 
                 Send(server, "ServiceChanged");
                 Wait.Until(() => Config("service.config").Contains("\"00:00:02\""));
@@ -111,8 +107,7 @@ namespace Backend.Tests
 
         private static void Send(StandInServer server, string eventType)
         {
-            Assert.Equal(1, server.Hub.Send((string)server.Services.Single()["Identifier"], "AddServiceEvent",
-                new JObject { ["EventType"] = eventType, ["Identifier"] = server.Services.Single()["Identifier"] }));
+            Assert.Equal(1, (int)ServiceRun.Admin(server, "POST", "events/service", new { eventType })["Connections"]);
         }
     }
 }

@@ -65,6 +65,16 @@ namespace Backend.Tests
             return server;
         }
 
+        /// <summary>A call to the stand-in's local routes, as a person makes it with curl.</summary>
+        public static Newtonsoft.Json.Linq.JObject Admin(StandInServer server, string method, string route, object body)
+        {
+            using (var client = new WebClient())
+            {
+                var answer = client.UploadString(server.Root + "standin/" + route, method, body == null ? "" : Newtonsoft.Json.Linq.JObject.FromObject(body).ToString());
+                return answer == "" ? null : Newtonsoft.Json.Linq.JObject.Parse(answer);
+            }
+        }
+
         public static string Setting(string category, string name, string value)
         {
             return $"\"{category}#{name}\": {{ \"Name\": \"{name}\", \"Category\": \"{category}\", \"Value\": \"{value}\" }}";

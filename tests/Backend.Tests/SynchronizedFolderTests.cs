@@ -17,15 +17,6 @@ namespace Backend.Tests
 
         public void Dispose() => _folder.Delete(true);
 
-        private static JObject Admin(StandInServer server, string method, string route, object body)
-        {
-            using (var client = new WebClient())
-            {
-                var answer = client.UploadString(server.Root + "standin/" + route, method, body == null ? "" : JObject.FromObject(body).ToString());
-                return answer == "" ? null : JObject.Parse(answer);
-            }
-        }
-
         private static string Md5(string text)
         {
             using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
@@ -47,7 +38,7 @@ namespace Backend.Tests
         }
 
         private static string Send(StandInServer server, string eventType) =>
-            Admin(server, "POST", "events/service", new { eventType }).ToString();
+            ServiceRun.Admin(server, "POST", "events/service", new { eventType }).ToString();
 
         [Fact]
         public void UploadsNewReplacesChangedAndDeletesRemovedFilesThenStopsWhenTheDataSourceIsRemoved()
@@ -62,7 +53,7 @@ namespace Backend.Tests
                 Assert.Equal(("Synchronized Folder", "MediaLibraryFolder"), ((string)plugin["ModuleName"], (string)plugin["DataType"]));
                 Assert.True(new BaseSettings((string)plugin["SettingsTemplate"]).HasValue("Path", ""));
 
-                var dataSource = Admin(server, "POST", "datasources", new { name = "Folder", path = _folder.FullName, synchFrequency = "00:00:01" });
+                var dataSource = ServiceRun.Admin(server, "POST", "datasources", new { name = "Folder", path = _folder.FullName, synchFrequency = "00:00:01" });
                 var identifier = (string)dataSource["Identifier"];
                 var folderId = (int)dataSource["MediaLibraryFolder"]["Id"];
                 Send(server, "DataSourcesChanged");
@@ -76,7 +67,7 @@ namespace Backend.Tests
                 Assert.True(server.Media.All(m => (bool)m["IsSynchronized"]));
                 Assert.Contains(server.Hub.Calls, c => (string)c["Method"] == "AddLogEvent" && ((string)c["Arguments"][1]).Contains("1 uploaded, 1 changed, 1 deleted"));
 
-                Admin(server, "DELETE", "datasources/" + identifier, null);
+                ServiceRun.Admin(server, "DELETE", "datasources/" + identifier, null);
                 Send(server, "DataSourcesChanged");
                 Wait.Until(() => !server.Hub.ConnectedDataSources.Single().Value.Contains(identifier));
                 Wait.ForLog("DataSource removed successfully");
@@ -96,28 +87,23 @@ namespace Backend.Tests
             using (ServiceRun.Start())
             {
                 Wait.ForLog("Valvavel Sync is registered");
-                var dataSource = Admin(server, "POST", "datasources", new { name = "Folder", path = _folder.FullName, synchFrequency = "01:00:00" });
+                var dataSource = ServiceRun.Admin(server, "POST", "datasources", new { name = "Folder", path = _folder.FullName, synchFrequency = "01:00:00" });
                 var identifier = (string)dataSource["Identifier"];
                 var folderId = (int)dataSource["MediaLibraryFolder"]["Id"];
                 Send(server, "DataSourcesChanged");
                 Wait.Until(() => server.Hub.ConnectedDataSources.Single().Value.Contains(identifier));
 
-                Admin(server, "POST", "events/datasource", new { eventType = "SyncNow", identifier });
+                ServiceRun.Admin(server, "POST", "events/datasource", new { eventType = "SyncNow", identifier });
                 Wait.Until(() => InFolder(server, folderId) == $"x.txt={Md5("x")}", 20);
 
-                Admin(server, "PUT", "datasources/" + identifier, new { path = second.FullName });
-                Admin(server, "POST", "events/datasource", new { eventType = "DataSourceChanged", identifier });
+                ServiceRun.Admin(server, "PUT", "datasources/" + identifier, new { path = second.FullName });
+                ServiceRun.Admin(server, "POST", "events/datasource", new { eventType = "DataSourceChanged", identifier });
                 Wait.ForLog("updated from server");
-                Admin(server, "POST", "events/datasource", new { eventType = "SyncNow", identifier });
+                ServiceRun.Admin(server, "POST", "events/datasource", new { eventType = "SyncNow", identifier });
                 Wait.Until(() => InFolder(server, folderId) == $"z.txt={Md5("z")}", 20);
 
-                lock (server.Sync)
-                {
-                    var plugin = (JObject)server.Services.Single()["Plugins"].Single();
-                    var settings = new BaseSettings((string)plugin["Settings"]["Data"]);
-                    settings.SetValue("RetryOnErrorInterval", "00:00:07");
-                    plugin["Settings"]["Data"] = settings.Data;
-                }
+                ServiceRun.Admin(server, "PUT", "services/" + server.Services.Single()["Identifier"] + "/plugins/Synchronized Folder/settings",
+                    new JObject { ["RetryOnErrorInterval"] = "00:00:07" });
                 Send(server, "ServiceChanged");
                 Wait.Until(() => Wait.Read(Path.Combine(ServiceRun.Folder, "config", "synchronizedFolder.config")).Contains("00:00:07"));
             }
