@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.IO;
-using System.Security.Cryptography;
 using Xunit;
 
 namespace Backend.Tests
@@ -69,10 +68,8 @@ namespace Backend.Tests
             File.WriteAllText(package, "package");
             Run("/upgrade \"" + package + "\"");
 
-            string md5;
-            using (var hash = MD5.Create()) md5 = BitConverter.ToString(hash.ComputeHash(System.Text.Encoding.ASCII.GetBytes("package"))).Replace("-", "").ToLowerInvariant();
             var upgrade = Calls.Substring(Calls.IndexOf("sc stop"));
-            Assert.Matches("sc stop BelsaZa 10\n.*sc query BelsaZa 10\n.*msiexec install " + package + " size=7 md5=" + md5 + "\n.*sc start BelsaZa 10", upgrade);
+            Assert.Matches("sc stop BelsaZa 10\n.*sc query BelsaZa 10\n.*msiexec install " + package + " size=7 md5=" + ServiceRun.Md5("package") + "\n.*sc start BelsaZa 10", upgrade);
             Assert.False(File.Exists(package));
             Assert.Contains("STATE=RUNNING", State);
 

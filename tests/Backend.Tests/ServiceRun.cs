@@ -75,6 +75,13 @@ namespace Backend.Tests
             }
         }
 
+        /// <summary>The lowercase hex md5 of the text's UTF-8 bytes, as the service and sc record it.</summary>
+        public static string Md5(string text)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
+        }
+
         public static string Setting(string category, string name, string value)
         {
             return $"\"{category}#{name}\": {{ \"Name\": \"{name}\", \"Category\": \"{category}\", \"Value\": \"{value}\" }}";

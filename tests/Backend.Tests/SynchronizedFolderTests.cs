@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Security.Cryptography;
 using AldeVel.Models.Settings;
 using Newtonsoft.Json.Linq;
 using PublisherStandIn;
@@ -16,11 +14,6 @@ namespace Backend.Tests
         private readonly DirectoryInfo _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sync-" + Guid.NewGuid()));
 
         public void Dispose() => _folder.Delete(true);
-
-        private static string Md5(string text)
-        {
-            using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text))).Replace("-", "").ToLowerInvariant();
-        }
 
         private static string InFolder(StandInServer server, int folderId)
         {
@@ -57,13 +50,13 @@ namespace Backend.Tests
                 var identifier = (string)dataSource["Identifier"];
                 var folderId = (int)dataSource["MediaLibraryFolder"]["Id"];
                 Send(server, "DataSourcesChanged");
-                Wait.Until(() => InFolder(server, folderId) == $"a.txt={Md5("one")} b.txt={Md5("two")}");
+                Wait.Until(() => InFolder(server, folderId) == $"a.txt={ServiceRun.Md5("one")} b.txt={ServiceRun.Md5("two")}");
                 Assert.Contains(identifier, server.Hub.ConnectedDataSources.Single().Value);
 
                 Write("a.txt", "one, changed");
                 File.Delete(Path.Combine(_folder.FullName, "b.txt"));
                 Write("c.txt", "three");
-                Wait.Until(() => InFolder(server, folderId) == $"a.txt={Md5("one, changed")} c.txt={Md5("three")}");
+                Wait.Until(() => InFolder(server, folderId) == $"a.txt={ServiceRun.Md5("one, changed")} c.txt={ServiceRun.Md5("three")}");
                 Assert.True(server.Media.All(m => (bool)m["IsSynchronized"]));
                 Assert.Contains(server.Hub.Calls, c => (string)c["Method"] == "AddLogEvent" && ((string)c["Arguments"][1]).Contains("1 uploaded, 1 changed, 1 deleted"));
 
@@ -94,13 +87,13 @@ namespace Backend.Tests
                 Wait.Until(() => server.Hub.ConnectedDataSources.Single().Value.Contains(identifier));
 
                 ServiceRun.Admin(server, "POST", "events/datasource", new { eventType = "SyncNow", identifier });
-                Wait.Until(() => InFolder(server, folderId) == $"x.txt={Md5("x")}", 20);
+                Wait.Until(() => InFolder(server, folderId) == $"x.txt={ServiceRun.Md5("x")}", 20);
 
                 ServiceRun.Admin(server, "PUT", "datasources/" + identifier, new { path = second.FullName });
                 ServiceRun.Admin(server, "POST", "events/datasource", new { eventType = "DataSourceChanged", identifier });
                 Wait.ForLog("updated from server");
                 ServiceRun.Admin(server, "POST", "events/datasource", new { eventType = "SyncNow", identifier });
-                Wait.Until(() => InFolder(server, folderId) == $"z.txt={Md5("z")}", 20);
+                Wait.Until(() => InFolder(server, folderId) == $"z.txt={ServiceRun.Md5("z")}", 20);
 
                 ServiceRun.Admin(server, "PUT", "services/" + server.Services.Single()["Identifier"] + "/plugins/Synchronized Folder/settings",
                     new JObject { ["RetryOnErrorInterval"] = "00:00:07" });
