@@ -554,7 +554,7 @@ namespace RestartService
         public static String ServiceName(string serviceName)
         {
             String serviceInstallationDirectory = null;
-            // The match is on DisplayName, not the short service name. If several services match,
+            // The match is on the service's key name ("BelsaZa 10"). If several services match,
             // the last one wins.
             using (var searcher = new ManagementObjectSearcher("SELECT * from Win32_Service where Name =\"" + serviceName + "\""))
             {
@@ -655,7 +655,7 @@ namespace RestartService
                     p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
 
                     // Every sc call targets the fixed service name, quoted because it contains
-                    // spaces, e.g. "query \"Valvavel Sync 10\" ".
+                    // spaces, e.g. "query \"BelsaZa 10\" ".
                     psi.Arguments = String.Format("{0} \"{1}\" {2}", command, serviceName, arguments);
                     log.Info("Run sc with arguments " + psi.Arguments);
 
