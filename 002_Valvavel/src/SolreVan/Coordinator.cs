@@ -144,6 +144,7 @@ namespace SolreVan
                     {
                         rMode = RUN_MODE.LOGIN;
                     }
+                    lock (jobList)
                     if (jobList.Count > 0 && rMode != RUN_MODE.LOGIN)
                     {
                         saveMode = rMode;
@@ -201,17 +202,21 @@ namespace SolreVan
                                 {
                                     log.Info("Ignoring data sources since no input role was found");
                                 }
-                                rMode = RUN_MODE.RUN;
+                                rMode = saveMode;
                                 break;
                             case RUN_MODE.SERVER_RESTART:
                                 log.Info("Coordinator is in SERVER_RESTART");
                                 RestartServer();
-                                rMode = RUN_MODE.RUN;
+                                rMode = saveMode;
                                 break;
                             case RUN_MODE.SERVER_UPGRADE:
                                 log.Info("Coordinator is in SERVICE_UPGRADE");
                                 UpgradeService();
-                                rMode = RUN_MODE.RUN;
+                                rMode = saveMode;
+                                break;
+                            case RUN_MODE.PLAYERS_CHANGED:
+                            case RUN_MODE.UPDATE_PLAYER_PACKAGE:
+                                rMode = saveMode;
                                 break;
                         }
 
@@ -222,9 +227,10 @@ namespace SolreVan
                         log.Error("Error details: ", e);
                         waittime = conf.ServerSettings.ServerRetryInterval;
                         log.Info("Wait " + conf.ServerSettings.ServerRetryInterval.TotalSeconds + " before retry");
-                        rMode = RUN_MODE.RUN;
+                        rMode = IsRegistered ? RUN_MODE.RUN : RUN_MODE.REGISTER;
                     }
 
+                    lock (jobList)
                     jobList.TrimExcess();
                     WaitUntil(DateTime.UtcNow.Add(waittime));
                 }
@@ -328,6 +334,7 @@ namespace SolreVan
         }
         private void HandleEvent(ServiceEventTypes eventType)
         {
+            lock (jobList)
             if (eventType == ServiceEventTypes.ServiceChanged)
             {
                 jobList.Enqueue(RUN_MODE.UPDATE);

@@ -115,7 +115,16 @@ namespace SolreVan.Configuration
         {
             get
             {
-                return bool.Parse(_settings.GetValue("IsActive", "", true.ToString(), "bool"));
+                try
+                {
+                    return bool.Parse(_settings.GetValue("IsActive", "", true.ToString(), "bool"));
+                }
+                catch (Exception)
+                {
+                    // An unreadable flag is replaced in memory by true, like the interval above.
+                    _settings.SetValue("IsActive", true.ToString());
+                    return true;
+                }
             }
 
             set

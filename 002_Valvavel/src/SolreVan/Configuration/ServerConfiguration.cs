@@ -77,8 +77,10 @@ namespace SolreVan.Configuration
             ServerConnectionSettings.SetAllDefault();
             defaultSettings.To<ServerConnectionSettings>().SetAllDefault();
 
-            // AutoProvisioningTokenSettings is not attached to the file store, so its keys are not
-            // among the defaults and any in the file are removed as obsolete.
+            AutoProvisioningTokenSettings.Settings = fileSettings;
+            AutoProvisioningTokenSettings.SetAllDefault();
+            defaultSettings.To<AutoProvisioningTokenSettings>().SetAllDefault();
+
             RemoveOldSettings(fileSettings, defaultSettings);
 
             // create default config file

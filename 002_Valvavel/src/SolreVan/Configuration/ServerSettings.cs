@@ -72,18 +72,18 @@ namespace SolreVan.Configuration
                 if (string.IsNullOrEmpty(_hostName))
                 {
                     // Outside a WCF call there is no OperationContext, so the local address is
-                    // used instead; inside a call the host the client addressed becomes the stored
-                    // name.
+                    // used instead; inside a call the host the client addressed is returned for
+                    // that call only.
                     if (OperationContext.Current != null)
                     {
-                        _hostName = OperationContext.Current.IncomingMessageHeaders.To.Host;
+                        return OperationContext.Current.IncomingMessageHeaders.To.Host;
                     }
                     else
                     {
                         _hostName = IPAddress.ToString();
                     }
-                    // The resolved name is written back, so the first caller fixes HostName for
-                    // all later reads until it is set explicitly.
+                    // The local address is written back, so it stays HostName for all later reads
+                    // until it is set explicitly.
                     Settings.SetValue("HostName", _hostName.ToString(), CategoryName, "string");
                 }
                 return _hostName;
@@ -517,7 +517,7 @@ namespace SolreVan.Configuration
         {
             set
             {
-                this.Settings.SetValue("ProxyPassword", value.ToString(), CategoryName, "string");
+                this.Settings.SetValue("ProxyPassword", value.ToString(), CategoryName, "password");
                 SetupDefaultProxy();
             }
             get

@@ -38,7 +38,7 @@ namespace SolreVan.Configuration
         /// Per-instance cache of resolved folders. Once a folder has been resolved, later changes
         /// to its setting do not affect what GetFolder returns for this instance.
         /// </summary>
-        private Dictionary<FOLDERS, DirectoryInfo> resolvedFolders = new Dictionary<FOLDERS, DirectoryInfo>();
+        private System.Collections.Concurrent.ConcurrentDictionary<FOLDERS, DirectoryInfo> resolvedFolders = new System.Collections.Concurrent.ConcurrentDictionary<FOLDERS, DirectoryInfo>();
 
         public string CategoryName => "Storage";
 
@@ -407,7 +407,7 @@ namespace SolreVan.Configuration
         public DirectoryInfo GetFolder(FOLDERS folder)
         {
             // Fast path without the lock. The check is repeated inside the lock so that two
-            // threads cannot both add the same key, which would make Add throw.
+            // threads cannot both resolve the same key.
             if (!resolvedFolders.ContainsKey(folder))
             {
                 lock (resolvedFolders)
@@ -422,7 +422,7 @@ namespace SolreVan.Configuration
                         var value = property.GetValue(this, null);
                         // The folder is created on disk when it is first requested, not when the
                         // setting is assigned.
-                        resolvedFolders.Add(folder, new DirectoryInfo(CreateDir(Running, (string)value)));
+                        resolvedFolders.TryAdd(folder, new DirectoryInfo(CreateDir(Running, (string)value)));
                     }
                 }
             }

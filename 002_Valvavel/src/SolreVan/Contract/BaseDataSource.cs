@@ -125,10 +125,15 @@ namespace SolreVan.Contract
 
                 Run();
             }
+            catch
+            {
+                error = true;
+                throw;
+            }
             finally
             {
                 // The timer is restarted even when Run throws, so one failed sync never stops
-                // later syncs.
+                // later syncs; a stopped source is not restarted.
                 if (error)
                 {
                     // Example: a RetryOnErrorInterval of 2 minutes sets an interval of 120000 ms
@@ -141,7 +146,8 @@ namespace SolreVan.Contract
                     timer.Interval = dataSource.SynchFrequency.TotalMilliseconds;
                     _log.Debug("Next run scheduled after " + dataSource.SynchFrequency.TotalSeconds.ToString() + " seconds");
                 }
-                timer.Start();
+                if (_isRunning)
+                    timer.Start();
             }
         }
 
@@ -284,6 +290,10 @@ namespace SolreVan.Contract
                 {
                     _log.Warn("Failed to upload media with error:", e);
                 }
+                if (temp.FullName != file.FullName)
+                {
+                    temp.Delete();
+                }
 
                 if (media == null)
                 {
@@ -295,10 +305,6 @@ namespace SolreVan.Contract
                         folderContentCache.Clear();
                     }
                     return null;
-                }
-                if (temp.FullName != file.FullName)
-                {
-                    temp.Delete();
                 }
 
 
@@ -529,8 +535,8 @@ namespace SolreVan.Contract
                     _log.Warn("Failed to search media library, got no result. Please check the server _log for errors.");
                     return folder.Media;
                 }
-                // Add throws if another thread cached this folder while the call was running.
-                folderContentCache.Add(folderId, folder.Media);
+                // Another thread may have cached this folder while the call was running.
+                folderContentCache[folderId] = folder.Media;
             }
             return folder.Media;
         }

@@ -64,14 +64,14 @@ namespace SolreVan.Core
 
             RoleManager.Instance.Start(_publisherService);
 
-            // Stop may have been called while roles were starting. In that case no coordinator is
-            // created.
+            // The coordinator is registered first, so that a Stop after the check below still
+            // stops it. Stop may have been called while roles were starting; then it never starts.
+            var coordinator = Coordinator.CreateCoordinator();
             if (!_run)
             {
                 return;
             }
 
-            var coordinator = Coordinator.CreateCoordinator();
             // ConnectPublisherService is passed in so the coordinator can ask for a reconnect
             // later.
             coordinator.Init(_publisherService, ServerConfiguration.Instance, RoleManager.Instance.InputRole, ConnectPublisherService);

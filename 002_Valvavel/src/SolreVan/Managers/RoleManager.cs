@@ -178,9 +178,9 @@ namespace SolreVan.Managers
                         role.InitRole();
                         log.Info("Initialized role with name " + roleName);
                         _serverRoles.Add((IRole)role);
-                        // Every loaded role is also cast and kept as InputRole, so the last one
-                        // loaded is the one handed to the coordinator.
-                        InputRole = (IInputRole)role;
+                        // Every loaded input role is kept as InputRole, so the last one loaded is
+                        // the one handed to the coordinator.
+                        InputRole = role as IInputRole ?? InputRole;
                         found = true;
                         break;
                     }
@@ -199,6 +199,10 @@ namespace SolreVan.Managers
                     }
 
                     log.Error(error);
+                }
+                catch (Exception ex)
+                {
+                    log.Error("Failed to load role from " + finfo.Name + ": " + ex);
                 }
             }
 

@@ -14,7 +14,7 @@ namespace SolreVan.Proxy
         }
         private static string GetRegValue(string key)
         {
-            RegistryKey internetSettings = Registry.CurrentUser.OpenSubKey(InternetSettings, false);
+            using RegistryKey internetSettings = Registry.CurrentUser.OpenSubKey(InternetSettings, false);
 
             if (internetSettings != null)
             {
@@ -58,7 +58,7 @@ namespace SolreVan.Proxy
 
                     try
                     {
-                        return proxyUrl.Substring(5, proxyUrl.IndexOf(";") - 5);
+                        return proxyUrl.Substring(proxyUrl.IndexOf("http=") + 5).Split(';')[0];
                     }
                     catch
                     {

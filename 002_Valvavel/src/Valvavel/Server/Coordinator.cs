@@ -189,6 +189,7 @@ namespace Valvavel.Server
                     }
 
                     //Check if there are some jobs waiting, and no login is needed
+                    lock (jobList)
                     if ((jobList.Count > 0) && (rMode != RUN_MODE.LOGIN))
                     {
                         saveMode = rMode;
@@ -248,7 +249,7 @@ namespace Valvavel.Server
                                 {
                                     log.Info("Ignoring players since no output role was found");
                                 }
-                                rMode = RUN_MODE.RUN;
+                                rMode = saveMode;
                                 break;
                             case RUN_MODE.UPDATE_PLAYER_PACKAGE:
                                 log.Info("Coordinator is in UPDATE_PLAYER_PACKAGE");
@@ -260,7 +261,7 @@ namespace Valvavel.Server
                                 {
                                     log.Info("Ignoring Update players package since no output role was found");
                                 }
-                                rMode = RUN_MODE.RUN;
+                                rMode = saveMode;
                                 break;
                             case RUN_MODE.DATA_SOURCES_CHANGED:
                                 log.Info("Coordinator is in DATA_SOURCES_CHANGED");
@@ -272,17 +273,17 @@ namespace Valvavel.Server
                                 {
                                     log.Info("Ignoring data sources since no input role was found");
                                 }
-                                rMode = RUN_MODE.RUN;
+                                rMode = saveMode;
                                 break;
                             case RUN_MODE.SERVER_RESTART:
                                 log.Info("Coordinator is in SERVER_RESTART");
                                 RestartServer();
-                                rMode = RUN_MODE.RUN;
+                                rMode = saveMode;
                                 break;
                             case RUN_MODE.SERVER_UPGRADE:
                                 log.Info("Coordinator is in SERVICE_UPGRADE");
                                 UpgradeService();
-                                rMode = RUN_MODE.RUN;
+                                rMode = saveMode;
                                 break;
                         }
                     }
@@ -292,8 +293,9 @@ namespace Valvavel.Server
                         log.Error("Error details: ", ex);
                         SleepTime = conf.ServerSettings.ServerRetryInterval;
                         log.Info("Wait " + conf.ServerSettings.ServerRetryInterval.TotalSeconds + " before retry");
-                        rMode = RUN_MODE.RUN;
+                        rMode = IsRegistered ? RUN_MODE.RUN : RUN_MODE.REGISTER;
                     }
+                    lock (jobList)
                     jobList.TrimExcess();
 
                     WaitUntil(DateTime.UtcNow.Add(SleepTime));
@@ -410,6 +412,7 @@ namespace Valvavel.Server
 
         private void HandleEvent(ServiceEventTypes eventType)
         {
+            lock (jobList)
             if (eventType == ServiceEventTypes.Update)
             {
                 jobList.Enqueue(RUN_MODE.UPDATE);

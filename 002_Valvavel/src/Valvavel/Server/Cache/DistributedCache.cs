@@ -214,11 +214,11 @@ namespace Valvavel.Server.Cache
                 {
                     RemoveKey(internalKey);
                 }
-                else if (CacheData.ContainsKey(internalKey))
+                else
                 {
                     CacheData.Remove(internalKey);
                     // Records a per-key flush date so copies of this key held by other processes
-                    // become invalid, but only if this process also held the key locally.
+                    // become invalid, whether or not this process held the key locally.
                     SetFlushDate(internalKey, DateTime.Now);
                 }
 

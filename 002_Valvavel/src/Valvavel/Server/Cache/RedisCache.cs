@@ -83,12 +83,12 @@ namespace Valvavel.Server.Cache
                 try
                 {
                     //close current connection
-                    if (connection != null && connection.IsConnected)
+                    if (connection != null)
                     {
                         log.Info("Stopping current redis connection.");
-                        // The old connection is closed without waiting for it and is never
-                        // disposed.
-                        connection.CloseAsync();
+                        // The old connection is disposed, connected or not, so its sockets and
+                        // threads do not pile up.
+                        connection.Dispose();
                     }
                 }
                 catch (Exception ex)
@@ -261,13 +261,14 @@ namespace Valvavel.Server.Cache
 
         public override void RunInSerial(string key, Action action)
         {
-            // A new GUID makes every call lock a different Redis key, so calls never exclude each
-            // other. The key argument is used as the lock value.
-            string lockKey = "codelock_" + Guid.NewGuid().ToString();
+            // Every call for the same key locks the same Redis key; a new GUID is the lock value,
+            // so only the holder releases it.
+            string lockKey = "codelock_" + key;
+            string lockValue = Guid.NewGuid().ToString();
 
             // If the lock is not taken, the action is skipped silently. The 30 second expiry frees
             // the lock if the process dies.
-            if (cache.LockTake(lockKey, key, new TimeSpan(0, 0, 30)))
+            if (cache.LockTake(lockKey, lockValue, new TimeSpan(0, 0, 30)))
             {
                 try
                 {
@@ -275,7 +276,7 @@ namespace Valvavel.Server.Cache
                 }
                 finally
                 {
-                    cache.LockRelease(lockKey, key);
+                    cache.LockRelease(lockKey, lockValue);
                 }
             }
         }

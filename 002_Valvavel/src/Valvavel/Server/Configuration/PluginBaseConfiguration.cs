@@ -133,8 +133,16 @@ namespace Valvavel.Server.Configuration
             get
             {
                 // Virtual so that a plugin can force or derive its active state. The stored value
-                // defaults to true.
-                return bool.Parse(_settings.GetValue("IsActive", "", true.ToString(), "bool", false));
+                // defaults to true, as does one that cannot be read.
+                try
+                {
+                    return bool.Parse(_settings.GetValue("IsActive", "", true.ToString(), "bool", false));
+                }
+                catch (Exception)
+                {
+                    _settings.SetValue("IsActive", true.ToString());
+                    return true;
+                }
             }
             set
             {

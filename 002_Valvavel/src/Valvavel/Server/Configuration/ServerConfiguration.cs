@@ -19,6 +19,7 @@ namespace Valvavel.Server.Configuration
         /// reading Instance at the same moment can each build their own copy.
         /// </summary>
         static private ServerConfiguration _serverConfiguration = null;
+        static private readonly object _instanceLock = new object();
         static private string _running = null;
 
         static private string _configDir = "config";
@@ -125,12 +126,15 @@ namespace Valvavel.Server.Configuration
         {
             get
             {
-                if (_serverConfiguration == null)
+                lock (_instanceLock)
                 {
-                    _serverConfiguration = new ServerConfiguration();
-                }
+                    if (_serverConfiguration == null)
+                    {
+                        _serverConfiguration = new ServerConfiguration();
+                    }
 
-                return _serverConfiguration;
+                    return _serverConfiguration;
+                }
             }
         }
 
@@ -157,7 +161,7 @@ namespace Valvavel.Server.Configuration
         /// </summary>
         static public void Reload()
         {
-            _serverConfiguration = null;
+            lock (_instanceLock) _serverConfiguration = null;
         }
 
         public ServerSettings ServerSettings { get; set; }

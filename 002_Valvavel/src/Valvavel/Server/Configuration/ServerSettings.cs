@@ -42,8 +42,8 @@ namespace Valvavel.Server.Configuration
         private string _hostName;
         /// <summary>
         /// With no stored name, this falls back to the host the current WCF request was addressed
-        /// to, or to the local IP outside a request. That fallback value is then saved, so later
-        /// reads return it.
+        /// to, for that request only, or to the local IP outside a request, which is then saved, so
+        /// later reads return it.
         /// </summary>
         public string HostName 
         {
@@ -56,7 +56,7 @@ namespace Valvavel.Server.Configuration
                 {
                     if (OperationContext.Current != null) 
                     {
-                        _hostName = OperationContext.Current.IncomingMessageHeaders.To.Host;
+                        return OperationContext.Current.IncomingMessageHeaders.To.Host;
                     } 
                     else 
                     {
@@ -305,7 +305,7 @@ namespace Valvavel.Server.Configuration
             }
             set
             {
-                Settings.SetValue("ProxyPassword", value.ToString(), CategoryName, "string");
+                Settings.SetValue("ProxyPassword", value.ToString(), CategoryName, "password");
                 SetupDefaultProxy();
             }
         }

@@ -45,7 +45,7 @@ namespace Valvavel.Server.Configuration
         /// Cache of resolved and created folders keyed by FOLDERS. An entry is never refreshed, so
         /// a path changed after first use takes effect only for folders not yet resolved.
         /// </summary>
-        private Dictionary<FOLDERS, DirectoryInfo> resolvedFolders = new Dictionary<FOLDERS, DirectoryInfo>();
+        private System.Collections.Concurrent.ConcurrentDictionary<FOLDERS, DirectoryInfo> resolvedFolders = new System.Collections.Concurrent.ConcurrentDictionary<FOLDERS, DirectoryInfo>();
 
         public StorageSettings()
         { }
@@ -185,8 +185,7 @@ namespace Valvavel.Server.Configuration
         public DirectoryInfo GetFolder(FOLDERS folder)
         {
             // Double-checked lookup: the outer check skips the lock on the common cached path. The
-            // inner check stops two threads from both adding the same key, which would make Add
-            // throw.
+            // inner check stops two threads from both resolving the same key.
             if (!resolvedFolders.ContainsKey(folder))
             {
                 lock (resolvedFolders)
@@ -198,7 +197,7 @@ namespace Valvavel.Server.Configuration
                         var val = (string)pInfo.GetValue(this, null);
                         // Relative values resolve against Running, the process directory, not the
                         // current working directory.
-                        resolvedFolders.Add(folder, new DirectoryInfo(CreateDir(Running, val)));
+                        resolvedFolders.TryAdd(folder, new DirectoryInfo(CreateDir(Running, val)));
                     }
                 }
             }

@@ -398,6 +398,7 @@ namespace Valvavel.Server.Managers
                     // MoveTo throws if another caller created the target file first; that
                     // IOException is not caught here.
                     tmpFile.MoveTo(localFile.FullName);
+                    localFile.Refresh();
                 }
             }
             catch (WebException)

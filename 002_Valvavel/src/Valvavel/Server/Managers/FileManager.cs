@@ -264,22 +264,19 @@ namespace Valvavel.Server.Managers
                                     {
                                         try
                                         {
-                                            // Free space is counted up from file lengths, not read
-                                            // again from the drive. The loop therefore stops on
-                                            // this estimate even if a delete did not free the
-                                            // bytes.
-                                            currentTotalAvailableFreeSpace += filesInMedia[0].Length;
+                                            var length = filesInMedia[0].Length;
                                             log.Info("Removing file \"" + filesInMedia[0].Name + "\" from media folder to free space. File will be downloaded again if needed.");
                                             Tools.Files.ForceDeleteDirectory(filesInMedia[0]);
-                                            // The entry leaves the list only after a successful
-                                            // delete. A file that keeps throwing stays at index 0
-                                            // and is retried on every pass until IsRunning turns
-                                            // false.
+                                            // Free space is counted up from the lengths of the
+                                            // files deleted, not read again from the drive.
+                                            currentTotalAvailableFreeSpace += length;
                                             filesInMedia.RemoveAt(0);
                                         }
                                         catch (Exception e)
                                         {
                                             log.Warn("Failed to delete file with error: " + e);
+                                            // A file that cannot be deleted is skipped, not retried.
+                                            filesInMedia.RemoveAt(0);
                                         }
                                     }
                                     else

@@ -203,8 +203,8 @@ namespace Valvavel.Server.Managers
                                 serverRoles.Add(thermo);
                                 // Role slots are filled by the name each role reports. A role with
                                 // one of these names that does not implement the expected
-                                // interface throws InvalidCastException, which the
-                                // ReflectionTypeLoadException handler does not catch.
+                                // interface throws InvalidCastException, which is logged and
+                                // skips that DLL.
                                 if (name == "Server Core")
                                 {
                                     CoreRole = (IServerRole)thermo;
@@ -240,6 +240,10 @@ namespace Valvavel.Server.Managers
                     }
                     log.Error(text);
                     continue;
+                }
+                catch (Exception e)
+                {
+                    log.Error("Failed to load role from " + fileInfo.Name + ": " + e);
                 }
             }
             // The roles are only loaded and initialized here; they are started later by Start.

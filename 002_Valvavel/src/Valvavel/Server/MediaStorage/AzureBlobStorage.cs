@@ -276,11 +276,11 @@ namespace Valvavel.Server.MediaStorage
             try
             {
                 log.Debug("Move media " + identifier + extension + " on azure");
-                // Every blob whose name begins with the old site's media path plus the identifier
-                // is moved. Each one keeps its own file name and extension.
-                CloudBlobDirectory directory = Container.GetDirectoryReference("media/" + oldSiteIdentifier);
+                // Every blob whose name begins with the old site's media path (as GetUrl builds it)
+                // plus the identifier is moved. Each one keeps its own file name and extension.
+                CloudBlobDirectory directory = Container.GetDirectoryReference("sites/" + oldSiteIdentifier + "/media");
 
-                string startWithIdentifier = "media/" + oldSiteIdentifier + "/" + identifier;
+                string startWithIdentifier = "sites/" + oldSiteIdentifier + "/media/" + identifier;
                 var foundFiles = directory.ListBlobs().Where(a => (a as ICloudBlob).Name.StartsWith(startWithIdentifier));
                 log.Debug("Found " + foundFiles.Count() + " matching files on azure(" + startWithIdentifier + ")");
                 foreach (var file in foundFiles)
@@ -306,7 +306,7 @@ namespace Valvavel.Server.MediaStorage
                     }
                     catch { }
                     // set content type
-                    blockBlob.Properties.ContentType = wSetup[extension];
+                    blockBlob.Properties.ContentType = wSetup[ext];
                     log.Debug("Start uploading file to " + url);
                     blockBlob.UploadFromStream(stream);
                     stream.Close();
@@ -408,8 +408,8 @@ namespace Valvavel.Server.MediaStorage
         public string GetFolderUrl(MediaStorageCategories category)
         {
             // The path is the lowercase category name plus "/" at the container root, without the
-            // "/sites" prefix that GetUrl adds.
-            return Container.GetBlobReferenceFromServer(category.ToString().ToLower() + "/").Uri.AbsoluteUri;
+            // "/sites" prefix that GetUrl adds; it is a folder, so the server is not asked for it.
+            return Container.GetDirectoryReference(category.ToString().ToLower() + "/").Uri.AbsoluteUri;
         }
 
         public void AddFile(FileInfo sourceFile, string folder)
@@ -483,9 +483,15 @@ namespace Valvavel.Server.MediaStorage
                 var oldBlock = Container.GetBlockBlobReference(GetUrl(identifier, extension, null, category));
                 // The thumbnail is copied on the server side, from the old blob URI to the new
                 // name. Thumbnails are addressed with a null site, so both paths sit under
-                // "/sites/thumbnails/...".
-                Container.GetBlockBlobReference(GetUrl(newIdentifier, extension, null, category)).StartCopyFromBlob(oldBlock.Uri);
-                oldBlock.DeleteAsync();
+                // "/sites/thumbnails/...". The old blob is deleted once the copy has finished.
+                var newBlock = Container.GetBlockBlobReference(GetUrl(newIdentifier, extension, null, category));
+                newBlock.StartCopyFromBlob(oldBlock.Uri);
+                while (newBlock.CopyState.Status == CopyStatus.Pending)
+                {
+                    System.Threading.Thread.Sleep(500);
+                    newBlock.FetchAttributes();
+                }
+                oldBlock.Delete();
 
                 LocalFileStorage.RenameThumbnail(identifier, extension, category, newIdentifier);
 

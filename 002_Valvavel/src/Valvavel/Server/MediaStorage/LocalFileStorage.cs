@@ -359,12 +359,15 @@ namespace Valvavel.Server.MediaStorage
                         thumbnail.MoveTo(thumbDestination);
                     }
                 }
-                catch { }
+                catch (Exception e)
+                {
+                    log.Warn("Failed to move the thumbnails of " + identifier + " to site " + siteIdentifier, e);
+                }
             }
             catch (Exception err)
 			{
-				// Still returns true after a failed move; callers cannot tell it from success.
 				log.Error("Failed to move file " + destinationFile.FullName + ". this will make the media file unusable.", err);
+				return false;
             }
 
             return true;
@@ -372,7 +375,7 @@ namespace Valvavel.Server.MediaStorage
 
         /// <summary>
         /// Copies the media file, the identifier's folder if any, and its thumbnails to a new
-        /// identifier and site; returns false only if the source is missing or the target exists.
+        /// identifier and site; returns false if the source is missing, the target exists or the copy fails.
         /// </summary>
         public bool CopyMedia(string oldIdentifier, string oldExtension, string oldSiteIdentifier, string identifier, string extension, string siteIdentifier)
         {
@@ -441,9 +444,9 @@ namespace Valvavel.Server.MediaStorage
             catch (Exception err)
             {
                 log.Error("Failed to copy file " + destinationFile.FullName + ". this will make the media file unusable.", err);
+                return false;
             }
 
-            // True even when the copy failed and was only logged.
             return true;
         }
 

@@ -117,7 +117,9 @@ namespace Valvavel.Server.Roles.InputRole.Contract
                     log.Debug("Next run scheduled after " + dataSource.SynchFrequency.TotalSeconds + " seconds");
                 }
 
-                timer.Start();
+                // A source stopped during the run is not restarted.
+                if (IsRunning)
+                    timer.Start();
             }
         }
 
@@ -270,6 +272,10 @@ namespace Valvavel.Server.Roles.InputRole.Contract
                 {
                     log.Warn("Failed to upload media with error:", ex);
                 }
+                if (filename.FullName != file.FullName)
+                {
+                    filename.Delete();
+                }
 
                 if (mediaResult == null)
                 {
@@ -283,10 +289,6 @@ namespace Valvavel.Server.Roles.InputRole.Contract
                     return null;
                 }
 
-                if (filename.FullName != file.FullName)
-                {
-                    filename.Delete();
-                }
                 // Conversion is polled every 5 seconds for up to 20 minutes. A timeout or a
                 // stopped source throws to the outer catch, which records the path as failed.
                 var timeout = DateTime.UtcNow.AddMinutes(20);
@@ -512,15 +514,15 @@ namespace Valvavel.Server.Roles.InputRole.Contract
             }
 
             // Fetched outside the lock so a slow server call doesn't block other cache users. The
-            // media list is expanded with children and metadata. Add throws if another thread has
-            // cached this folder in the meantime.
+            // media list is expanded with children and metadata; another thread may have cached
+            // this folder in the meantime.
             var folderOnServer = this.ServerConnection.GetResource<MediaFolder>(folderId, false, "?$expand=Media($expand=Children,MetaData)");
 
             lock (folderContentCache)
             {
                 if (folderOnServer.Media != null)
                 {
-                    folderContentCache.Add(folderId, folderOnServer.Media);
+                    folderContentCache[folderId] = folderOnServer.Media;
                 }
                 else
                 {
