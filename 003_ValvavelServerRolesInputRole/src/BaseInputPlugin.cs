@@ -149,9 +149,9 @@ namespace Valvavel.Server.Roles.InputRole
                 log.Warn("An attempt to enqueue null action detected.");
                 return;
             }
-            // Queue<T> is not thread-safe, yet plugins may enqueue from their own threads while
-            // the processor reads it on another.
-            SynchronizationDelegatesQueue.Enqueue(action);
+            // Queue<T> is not thread-safe and plugins enqueue from their own threads while the
+            // processor reads it on another, so both lock the queue.
+            lock (SynchronizationDelegatesQueue) SynchronizationDelegatesQueue.Enqueue(action);
         }
 
         #endregion

@@ -137,6 +137,10 @@ namespace Valvavel.Server.Roles.InputRole
                     }
                     log.Error(strr);
                 }
+                catch (Exception ex)
+                {
+                    log.Error("Failed to load input plugins from " + file.Name + ": " + ex);
+                }
             }
 
             log.Info(inputPlugins.Count + " input plugins loaded");
@@ -314,8 +318,8 @@ namespace Valvavel.Server.Roles.InputRole
                     try
                     {
                         // Start comes before ConnectDataSource so the server is only connected to
-                        // a running source; if Start throws, the source is still in the list but
-                        // never connected.
+                        // a running source; if either throws, the source leaves the list, so the
+                        // next update creates and starts it again.
                         ds.Start();
                         publisherService.ConnectDataSource(ds.Identifier);
                         log.Info("## Added new datasource:" + ds.Identifier);
@@ -323,6 +327,10 @@ namespace Valvavel.Server.Roles.InputRole
                     catch (Exception e)
                     {
                         log.Error("Failed to start datasource with exception: " + e);
+                        DataSourcesListLock.EnterWriteLock();
+                        DataSources[publisherService.Identifier].Remove(ds);
+                        DataSourcesListLock.ExitWriteLock();
+                        ds.Stop();
                     }
                 }
                 
@@ -332,10 +340,10 @@ namespace Valvavel.Server.Roles.InputRole
                     try
                     {
                         log.Info($"## DataSource will be removed from Valvavel Sync: {ds.Identifier}");
-                        // Disconnects from the server first and then stops the source; the source
+                        // Stops the source first and then disconnects it from the server; the source
                         // has already been removed from the list under the lock.
-                        publisherService.DisconnectDataSource(ds.Identifier);
                         ds.Stop();
+                        publisherService.DisconnectDataSource(ds.Identifier);
                         log.Info($"## DataSource removed successfully");
                     }
                     catch (Exception e)
@@ -439,9 +447,17 @@ namespace Valvavel.Server.Roles.InputRole
 
         private void HandleEvent(IValvavelPublisherService publisherService, DataSourceEvent dataSourceEvent)
         {
-            // Reads the list without DataSourcesListLock, so it can run at the same time as
-            // UpdateDataSourcesList changes that list.
-            var dataSource = DataSources[publisherService.Identifier].FirstOrDefault(a => a.Identifier == dataSourceEvent.Identifier);
+            // Reads the list under DataSourcesListLock, as UpdateDataSourcesList may change it.
+            DataSourceController dataSource;
+            DataSourcesListLock.EnterReadLock();
+            try
+            {
+                dataSource = DataSources[publisherService.Identifier].FirstOrDefault(a => a.Identifier == dataSourceEvent.Identifier);
+            }
+            finally
+            {
+                DataSourcesListLock.ExitReadLock();
+            }
             if (dataSource != null)
             {
                 dataSource.dataSource.AddNewEvent(dataSourceEvent);

@@ -46,8 +46,10 @@ namespace Valvavel.Server.Roles.InputRole
                 else
                 {
                     // The action is peeked and only dequeued after it runs, so it stays at the
-                    // head of the queue while it is executing.
-                    var actionDelegate = _delegatesQueue.Peek();
+                    // head of the queue while it is executing. The queue is shared with the plugins'
+                    // threads, so every access to it is under a lock on it.
+                    Action actionDelegate;
+                    lock (_delegatesQueue) actionDelegate = _delegatesQueue.Peek();
                     if (actionDelegate != null)
 					{
                         try
@@ -62,13 +64,13 @@ namespace Valvavel.Server.Roles.InputRole
                         {
                             // Dequeued in finally so a throwing action is still removed and cannot
                             // block the queue forever.
-                            _delegatesQueue.Dequeue();
+                            lock (_delegatesQueue) _delegatesQueue.Dequeue();
                         }
 					}
 					else
 					{
                         _logger.Warn($"The synchronization queue contain null reference to the action.");
-                        _delegatesQueue.Dequeue();
+                        lock (_delegatesQueue) _delegatesQueue.Dequeue();
 					}
 				}
             }
