@@ -50,6 +50,7 @@ namespace BelsaZaLogin
         public Main()
         {
             InitializeComponent();
+            FormClosed += Main_FormClosed;
         }
 
         /// <summary>
@@ -95,9 +96,10 @@ namespace BelsaZaLogin
                 CheckedPlayers.Add(check);
                 if (result1.Count != 0)
                 {
-                    // Buttons start grey, so one simulated click turns a screen that already has a
-                    // sync booking green. The result is the same state a user click would give.
-                    check.PerformClick();
+                    // Buttons start grey, so one click turns a screen that already has a sync
+                    // booking green. The handler is called directly, since the form may not be
+                    // shown yet. The result is the same state a user click would give.
+                    check_Click(check, EventArgs.Empty);
                 }
             }
         }
@@ -182,7 +184,7 @@ namespace BelsaZaLogin
                 ann.Add(new MediaBooking(0, "synk", new TimeSpan(1, 0, 0), ani, mf.FolderMediaItem.MediaType));
 
                 DateTime starttime = DateTime.Today;
-                starttime.AddHours(8);
+                starttime = starttime.AddHours(8);
                 DateTime endtime = DateTime.Parse("2512-01-01 00:00");
 
                 var lstPlayers = connection.GetResources<Player>();
@@ -215,6 +217,11 @@ namespace BelsaZaLogin
                                     }
                                 }
                             }
+                            // A chosen screen without the booking gets one on its primary layer.
+                            if (!isalrdyenbl && la.Count != 0)
+                            {
+                                connection.CreateResource(new Booking(sync, BookingPriorityOld.Normal, starttime, endtime, false, TimeSpan.Zero, TimeSpan.Zero, la, ann, BookingStatus.Published, "", 0, new TimeSpan(1, 0, 0), ResourceTypes.Layer), false);
+                            }
                         }
                     }
                 }
@@ -243,10 +250,9 @@ namespace BelsaZaLogin
                 for (int i = 0; i < screens.Count; i++)
                 {
                     Screen sc = connection.GetResource<Screen>(screens[i].Id);
-                    // This branch runs when nothing is chosen. It queries all bookings rather than
-                    // the current screen's. Each pass deletes the first remaining one with that
-                    // name and Status 0, so at most one is removed per screen.
-                    var result1 = connection.GetResources<Booking>().Where(a1 => a1.Name == "SYNC_FAVOURITE_FOLDER_BOOKING" && a1.Status == 0).ToList();
+                    // This branch runs when nothing is chosen. Like an unchosen screen above, each
+                    // screen's first sync booking on its primary layer is deleted.
+                    var result1 = connection.GetLayerBookingSegments(new List<int> { (int)sc.PrimaryLayerId }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(a1 => a1.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
                     if (result1.Count != 0)
                         connection.DeleteResource<Booking>(result1[0].Id);
                 }
