@@ -16,8 +16,8 @@ namespace QuataVel.Communication
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(SignalRManager));
 
-        private static IHubProxy _eventHubProxy;
-        private static HubConnection _hubConnection;
+        private IHubProxy _eventHubProxy;
+        private HubConnection _hubConnection;
 
         private int _startCount = 1;
         private bool _running = true;
@@ -93,22 +93,22 @@ namespace QuataVel.Communication
                 else
                 {
                     // Re-create event subscriptions after a reset
-                    foreach (var onDataSourceEvent in _onDataSourceEvents)
+                    foreach (var onDataSourceEvent in _onDataSourceEvents.ToArray())
                     {
                         InternalOnDataSourceEvent(onDataSourceEvent);
                     }
 
-                    foreach (var onServiceEvent in _onServiceEvents)
+                    foreach (var onServiceEvent in _onServiceEvents.ToArray())
                     {
                         InternalOnServiceEvent(onServiceEvent);
                     }
 
-                    foreach (var onResourceChanged in _onResourceChanged)
+                    foreach (var onResourceChanged in _onResourceChanged.ToArray())
                     {
                         InternalOnResourceChanged(onResourceChanged);
                     }
 
-                    foreach (var connectedDataSource in _connectedDataSources)
+                    foreach (var connectedDataSource in _connectedDataSources.ToArray())
                     {
                         InternalConnectDataSource(connectedDataSource);
                     }
@@ -136,25 +136,25 @@ namespace QuataVel.Communication
         }
 
         /// <summary>
-        /// SetupHubConnection must have run first, because the handler is attached to the current
-        /// proxy immediately.
+        /// While connected the handler is attached to the current proxy at once; otherwise the
+        /// next successful start attaches it with the others.
         /// </summary>
         public void OnDataSourceEvent(Action<DataSourceEvent> action)
         {
             _onDataSourceEvents.Add(action);
-            InternalOnDataSourceEvent(action);
+            if (IsRealtimeConnectionReady) InternalOnDataSourceEvent(action);
         }
 
         public void OnResourceChanged(Action<string, string, string> action)
         {
             _onResourceChanged.Add(action);
-            InternalOnResourceChanged(action);
+            if (IsRealtimeConnectionReady) InternalOnResourceChanged(action);
         }
 
         public void OnServiceEvent(Action<ServiceEvent> action)
         {
             _onServiceEvents.Add(action);
-            InternalOnServiceEvent(action);
+            if (IsRealtimeConnectionReady) InternalOnServiceEvent(action);
         }
 
         /// <summary>
@@ -178,27 +178,27 @@ namespace QuataVel.Communication
             _eventHubProxy.Invoke("AddLogEvent", resourceIdentifier, message);
         }
 
-        private static void InternalConnectDataSource(string identifier)
+        private void InternalConnectDataSource(string identifier)
         {
             _eventHubProxy.Invoke("ConnectDataSource", identifier);
         }
 
-        private static void InternalDisconnectDataSource(string identifier)
+        private void InternalDisconnectDataSource(string identifier)
         {
             _eventHubProxy.Invoke("DisconnectDataSource", identifier);
         }
 
-        private static void InternalOnDataSourceEvent(Action<DataSourceEvent> action)
+        private void InternalOnDataSourceEvent(Action<DataSourceEvent> action)
         {
             _eventHubProxy.On("AddDataSourceEvent", action);
         }
 
-        private static void InternalOnResourceChanged(Action<string, string, string> action)
+        private void InternalOnResourceChanged(Action<string, string, string> action)
         {
             _eventHubProxy.On("ResourceChanged", action);
         }
 
-        private static void InternalOnServiceEvent(Action<ServiceEvent> action)
+        private void InternalOnServiceEvent(Action<ServiceEvent> action)
         {
             _eventHubProxy.On("AddServiceEvent", action);
         }
@@ -257,7 +257,7 @@ namespace QuataVel.Communication
                                 _nextHeartBeat = DateTime.UtcNow.AddMinutes(45);
 
                                 // The old connection is stopped and disposed first, because setup
-                                // replaces the shared connection and the proxy.
+                                // replaces this manager's connection and proxy.
                                 if (_hubConnection != null)
                                 {
                                     _hubConnection.Stop(TimeSpan.FromMinutes(1));
@@ -282,6 +282,8 @@ namespace QuataVel.Communication
                 }
             });
 
+            // A background thread, so the loop never keeps the process from exiting.
+            th.IsBackground = true;
             th.Start();
         }
     }

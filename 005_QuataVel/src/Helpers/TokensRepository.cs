@@ -38,8 +38,7 @@ namespace QuataVel.Helpers
         }
 
         /// <summary>
-        /// Writing the file does not update the cache, so GetStoredToken can keep returning the
-        /// older cached login until that entry expires.
+        /// The stored login also replaces the cached one, so GetStoredToken returns it at once.
         /// </summary>
         public void StoreValvavelToken(ValvavelToken token)
         {
@@ -58,6 +57,7 @@ namespace QuataVel.Helpers
             }
 
             ProtectAndStoreData(JsonConvert.SerializeObject(token), _smTokenFilePath);
+            CacheToken(token);
         }
 
         /// <summary>

@@ -226,9 +226,8 @@ namespace QuataVel.Services
 
         public async Task<bool> DeleteResource<T>(int id, bool force = false, CancellationToken cancellationToken = default)
         {
-            // The force flag travels as the request body, as the JSON literal True or False
-            // produced by bool.ToString.
-            var stringContent = new StringContent(force.ToString(), Encoding.UTF8, "application/json");
+            // The force flag travels as the request body, as the JSON literal true or false.
+            var stringContent = new StringContent(force.ToString().ToLowerInvariant(), Encoding.UTF8, "application/json");
             var httpResponseMessage = await _httpClient.DeleteAsync($"/api/{PluralizeName<T>()}({id})", stringContent, cancellationToken);
             // Only the status is reported. Callers cannot tell "not found" apart from other
             // failures.
@@ -256,9 +255,9 @@ namespace QuataVel.Services
                 // existing record instead of creating a duplicate for the same identifier.
                 registerDevice.Id = resource.Id;
                 await UpdateResource(registerDevice, "", cancellationToken);
-                // Re-read after the update, this time without expansion, so the returned object
-                // reflects what the server stored.
-                resource = await GetResource<T>(registerDevice.Identifier, false, cancellationToken);
+                // Re-read after the update with the full expand, so the returned object reflects
+                // what the server stored, in the same shape as the create path.
+                resource = await GetResource<T>(registerDevice.Identifier, true, cancellationToken);
             }
 
             return resource;
@@ -284,10 +283,9 @@ namespace QuataVel.Services
                 Log.Warn("GetLayerBookingSegments with more than one layer id is not yet supported");
             }
 
-            // Both bounds are formatted with the offset-less pattern plus a literal Z. The
-            // time-of-day is not converted to UTC first, so for example 10:00 at +02:00 is sent as
-            // 10:00Z.
-            var httpResponseMessage = await _httpClient.GetAsync($"/api/bookings/Service.GetLayerBookingSegments(layerIds='{layerIds[0]}',start='{start:yyyy-MM-ddTHH:mm:ssZ}',end='{end:yyyy-MM-ddTHH:mm:ssZ}')", cancellationToken);
+            // Both bounds are converted to UTC and formatted with a literal Z, so for example
+            // 10:00 at +02:00 is sent as 08:00Z.
+            var httpResponseMessage = await _httpClient.GetAsync($"/api/bookings/Service.GetLayerBookingSegments(layerIds='{layerIds[0]}',start='{start.UtcDateTime:yyyy-MM-ddTHH:mm:ssZ}',end='{end.UtcDateTime:yyyy-MM-ddTHH:mm:ssZ}')", cancellationToken);
             
             return (await _httpResponseParser.ParseListResultAsync<BookingOccurrence>(httpResponseMessage)).Value;
         }
@@ -459,10 +457,10 @@ namespace QuataVel.Services
                 return query;
             }
 
-            // When fullExpand is true, the result is built only from the expand table, so the type
-            // T must have been added in SetFullExpands. The Tag entry is empty and yields a bare
-            // "?".
-            return "?" + _fullExpands[typeof(T)]; 
+            // When fullExpand is true, the expand from the table follows the caller's query, so
+            // the type T must have been added in SetFullExpands. The Tag entry is empty and
+            // yields a bare "?".
+            return (String.IsNullOrEmpty(query) ? "?" : query + "&") + _fullExpands[typeof(T)]; 
         }
 
         /// <summary>

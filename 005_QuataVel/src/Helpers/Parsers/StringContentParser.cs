@@ -49,8 +49,8 @@ namespace QuataVel.Helpers.Parsers
         }
 
         /// <summary>
-        /// Reads the Value of the envelope; an empty body deserializes to null and then throws
-        /// NullReferenceException, which this catch does not handle.
+        /// Reads the Value of the envelope; an empty body deserializes to null and is reported as
+        /// a ValvavelApiException too.
         /// </summary>
         public async Task<TResult> ParseSingleResultAsync<TResult>(HttpResponseMessage message)
         {
@@ -59,7 +59,7 @@ namespace QuataVel.Helpers.Parsers
             try
             {
                 var parsedContent = JsonConvert.DeserializeObject<SingleResult<TResult>>(responseString);
-                return parsedContent.Value;
+                return parsedContent != null ? parsedContent.Value : throw new ValvavelApiException(BuildParseErrorMessage(message, responseString));
             }
             catch (JsonException e)
             {

@@ -82,8 +82,8 @@ namespace QuataVel.Server.Definitions
             return sb.ToString();
         }
         /// <summary>
-        /// The key names one cached variant of the content. An exception while reading UrlReplace
-        /// is swallowed and skips every suffix after it, including thumb, unpack and toimg.
+        /// The key names one cached variant of the content. A user data key missing from
+        /// UrlReplace, or no UrlReplace at all, counts as no value.
         /// </summary>
         public string ToString(bool includeUserData)
         {
@@ -94,9 +94,9 @@ namespace QuataVel.Server.Definitions
                 {
                     for (int i = 0; i < 3; i++)
                     {
-                        // Needs keys {UserData1} to {UserData3}. A missing key or a null
-                        // UrlReplace throws, and the catch below absorbs it.
-                        string tmpUserData = UrlReplace[$"{{UserData{i + 1}}}"];
+                        // Reads keys {UserData1} to {UserData3}.
+                        string tmpUserData = null;
+                        UrlReplace?.TryGetValue($"{{UserData{i + 1}}}", out tmpUserData);
                         if (tmpUserData != "unknown" && !string.IsNullOrEmpty(tmpUserData))
                             userDataString += "_" + tmpUserData;
                     }
@@ -126,11 +126,6 @@ namespace QuataVel.Server.Definitions
             if (Scale > 0)
             {
                 content = $"{(int)Math.Round(Width * Scale)}x{(int)Math.Round(Height * Scale)}";
-            }
-
-            if (Rotation > 0)
-            {
-                content = $"{content}r{Rotation}";
             }
 
             if (Rotation > 0)
