@@ -72,11 +72,12 @@ namespace AldeVel.Models.Base
         }
 
         /// <summary>
-        /// Creates the metadata on first write. The null check and creation happen outside the
-        /// lock.
+        /// Creates the metadata on first write, under a lock on the device so that two first
+        /// writes share one.
         /// </summary>
         public void SetMetaData(string name, string value)
         {
+            lock (this)
             if (MetaData == null)
             {
                 MetaData = new SmartMetaData();

@@ -344,32 +344,32 @@ namespace Valvavel.Utils.Client
                         // Handlers and listener registrations are replayed from the stored lists
                         // because a rebuilt hub connection has a new proxy that knows none of the
                         // earlier subscriptions. This runs only when the state is Connected.
-                        foreach (var playerEventAction in _onPlayerEvents)
+                        foreach (var playerEventAction in _onPlayerEvents.ToArray())
                         {
                             InternalOnPlayerEvent(playerEventAction);
                         }
 
-                        foreach (var dataSourceEventAction in _onDataSourceEvents)
+                        foreach (var dataSourceEventAction in _onDataSourceEvents.ToArray())
                         {
                             InternalOnDataSourceEvent(dataSourceEventAction);
                         }
 
-                        foreach (var serviceEventAction in _onServiceEvents)
+                        foreach (var serviceEventAction in _onServiceEvents.ToArray())
                         {
                             InternalOnServiceEvent(serviceEventAction);
                         }
 
-                        foreach (var resourceChangedAction in _onResourceChanged)
+                        foreach (var resourceChangedAction in _onResourceChanged.ToArray())
                         {
                             InternalOnResourceChanged(resourceChangedAction);
                         }
 
-                        foreach (var playerId in _connectedPlayers)
+                        foreach (var playerId in _connectedPlayers.ToArray())
                         {
                             InternalConnectPlayer(playerId);
                         }
 
-                        foreach (var identifier in _connectedDataSources)
+                        foreach (var identifier in _connectedDataSources.ToArray())
                         {
                             InternalConnectDataSource(identifier);
                         }
@@ -927,13 +927,13 @@ namespace Valvavel.Utils.Client
 
         /// <summary>
         /// Handlers are stored so StartSignalRConnection can register them again on a rebuilt hub
-        /// connection, and they are also attached to the current proxy right away. Adding the same
-        /// handler twice registers it twice.
+        /// connection; while connected they are also attached to the current proxy right away.
+        /// Adding the same handler twice registers it twice.
         /// </summary>
         public void OnPlayerEvent(Action<PlayerEvent> action)
         {
             _onPlayerEvents.Add(action);
-            InternalOnPlayerEvent(action);
+            if (IsRealtimeConnectionReady) InternalOnPlayerEvent(action);
         }
 
         private void InternalOnDataSourceEvent(Action<DataSourceEvent> action)
@@ -944,7 +944,7 @@ namespace Valvavel.Utils.Client
         public void OnDataSourceEvent(Action<DataSourceEvent> action)
         {
             _onDataSourceEvents.Add(action);
-            InternalOnDataSourceEvent(action);
+            if (IsRealtimeConnectionReady) InternalOnDataSourceEvent(action);
         }
 
         private void InternalOnResourceChanged(Action<string, string, string> action)
@@ -955,7 +955,7 @@ namespace Valvavel.Utils.Client
         public void OnResourceChanged(Action<string, string, string> action)
         {
             _onResourceChanged.Add(action);
-            InternalOnResourceChanged(action);
+            if (IsRealtimeConnectionReady) InternalOnResourceChanged(action);
         }
 
         private void InternalOnServiceEvent(Action<ServiceEvent> action)
@@ -966,7 +966,7 @@ namespace Valvavel.Utils.Client
         public void OnServiceEvent(Action<ServiceEvent> action)
         {
             _onServiceEvents.Add(action);
-            InternalOnServiceEvent(action);
+            if (IsRealtimeConnectionReady) InternalOnServiceEvent(action);
         }
 
         private List<Action<PlayerEvent>> _onPlayerEvents = new List<Action<PlayerEvent>>();

@@ -91,10 +91,10 @@ namespace Valvavel.Contracts.Server.Definitions
                 {
                     for (int i = 0; i < 3; i++)
                     {
-                        // The indexer throws when a key is missing or UrlReplace is null. The
-                        // catch below then drops every suffix part not yet added, including the
-                        // thumb, unpack and toimg markers.
-                        string s = UrlReplace["{UserData" + (i + 1) + "}"];
+                        // A key missing from UrlReplace, or no UrlReplace at all, counts as no
+                        // value.
+                        string s = null;
+                        UrlReplace?.TryGetValue("{UserData" + (i + 1) + "}", out s);
                         if (s != "unknown" && !string.IsNullOrEmpty(s))
                         {
                             emptySuffix += "_" + s;
@@ -120,7 +120,6 @@ namespace Valvavel.Contracts.Server.Definitions
                          + "x" + (int)Math.Round(Height * Scale);
             }
             if (Rotation > 0) suffix += "r" + Rotation;
-            if (Rotation > 0) suffix += "r" + Rotation;
             // Int32.MaxValue means no size limit, as set by the UrlReplace constructor, so it is
             // left out of the key.
             if (MaxSize > 0 && MaxSize < Int32.MaxValue) suffix += "s" + MaxSize;
@@ -137,12 +136,17 @@ namespace Valvavel.Contracts.Server.Definitions
         /// <returns>The copy</returns>
         public ContentProperties Clone()
         {
-            // The constructor sets AllowRepeat to true. UrlReplace gets its own dictionary, so
-            // changes to the copy's entries do not reach this instance.
+            // Every setting is copied. UrlReplace gets its own dictionary, so changes to the
+            // copy's entries do not reach this instance.
             return new ContentProperties(Width, Height, Rotation,
                 MaxSize, RefreshInterval, FitMode, Scale)
             {
                 ConvertToImage = ConvertToImage,
+                UnpackOnServer = UnpackOnServer,
+                AllowRepeat = AllowRepeat,
+                IsThubmnail = IsThubmnail,
+                MaxNumRepeats = MaxNumRepeats,
+                UnsubscribeAfterDownload = UnsubscribeAfterDownload,
                 ImageExtension = ImageExtension,
                 ImageFormat = ImageFormat,
                 UrlReplace = UrlReplace == null ? null : new Dictionary<string, string>(UrlReplace)
