@@ -250,10 +250,10 @@ namespace Valvavel.Utils.Configuration
 		/// <summary>
 		/// Remove an element from the configuration file (SXX.config)
 		/// </summary>
-		/// <param name="item">The element to remove, identified by reference</param>
+		/// <param name="item">The element to remove, identified by its key (its Name)</param>
 		public void Remove(SettingElement item)
         {
-            this.BaseRemove(item);
+            this.BaseRemove(GetElementKey(item));
         }
 
 		/// <summary>

@@ -250,6 +250,7 @@ namespace Valvavel.Utils.Zwf
                             if (currentNode == null)
                             {
                                 log.Debug("ZWF: Load: Could not find node with following xpath:" + xmlPath);
+                                continue;
                             }
 
                             currentNode.InnerText = item.InnerText;
@@ -326,7 +327,7 @@ namespace Valvavel.Utils.Zwf
 
         public override void ApplyDefaultSettings(FileInfo sxmlFile, BaseSettings settings)
         {
-            settings.SetValue("HasFeeds", (GetFeeds(sxmlFile) != null).ToString());
+            settings.SetValue("HasFeeds", (GetFeeds(sxmlFile).Count > 0).ToString());
 
             return;
         }

@@ -141,7 +141,7 @@ namespace Valvavel.Utils.Zwf
         public override void ApplyDefaultSettings(FileInfo sxmlFile, BaseSettings settings)
         {
             settings.SetValue("Editable", (GetEditFile() != null).ToString());
-            settings.SetValue("HasFeeds", (GetFeeds(sxmlFile) != null).ToString());
+            settings.SetValue("HasFeeds", (GetFeeds(sxmlFile).Count > 0).ToString());
         }
     }
 }

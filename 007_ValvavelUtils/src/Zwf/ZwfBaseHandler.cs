@@ -52,7 +52,7 @@ namespace Valvavel.Utils.Zwf
             }
             if (xmlNode != null)
             {
-                startFile = new FileInfo(Path.Combine(TempDir.FullName, xmlNode.InnerXml));
+                startFile = new FileInfo(Path.Combine(TempDir.FullName, xmlNode.InnerText));
             }
 
             if (startFile == null || !startFile.Exists)
