@@ -293,7 +293,7 @@ namespace Valvavel.Shared.Models.Server.Settings.Base
             }
 
             // Reached only when skipAdding is true and the setting is missing.
-            return string.Empty;
+            return defaultValue;
         }
 
         /// <summary>
