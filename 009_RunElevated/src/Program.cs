@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace RunElevated
 {
@@ -28,7 +29,7 @@ namespace RunElevated
                 if (args[0] == "/wait" )
                 {
                     waitForExit = true;
-                    fileName = args[1];
+                    fileName = args.Length > 1 ? args[1] : "";
                 }
 
                 FileInfo fileInfo = null;
@@ -73,11 +74,11 @@ namespace RunElevated
                 argInit++;
             }
             // Arguments after the target path (index 1, or 2 when "/wait" was given) are joined
-            // with single spaces and a leading space, with no quoting, so an argument containing
-            // spaces reaches the target split.
+            // with single spaces and a leading space, each quoted (inner quotes and the
+            // backslashes before them escaped), so each reaches the target as it was given.
             for (int x = argInit; x < args.Length; x++)
             {
-                arguments += " " + args[x];
+                arguments += " \"" + Regex.Replace(Regex.Replace(args[x], @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"";
             }
             return arguments;
         }
