@@ -156,12 +156,12 @@ namespace RestartService
         }
         private static void StartServerInstaller()
         {
-            StartNodeApp(".\\tools\\serverinstallerservice\\index.js", 3005, "/");
+            StartNodeApp(Path.Combine(_serviceInstallationDir, "tools\\serverinstallerservice\\index.js"), 3005, "/");
         }
         
         private static void StartServerInstallerAdvanced()
         {
-            StartNodeApp(".\\tools\\serverinstallerservice\\index.js", 3005, "/#/advanced");
+            StartNodeApp(Path.Combine(_serviceInstallationDir, "tools\\serverinstallerservice\\index.js"), 3005, "/#/advanced");
         }
 
         /// <summary>
@@ -218,9 +218,8 @@ namespace RestartService
             } 
 
             log.Info("Find node project folder");
-            // The URLs below are always built with this fixed port, whatever port the caller
-            // passed.
-            var nodePort = 3005;
+            // The URLs below are built with the port the caller passed, which node gets as PORT.
+            var nodePort = port;
 
             var appInfo = new FileInfo(appPath);
             if (!appInfo.Exists)
@@ -249,6 +248,7 @@ namespace RestartService
                 // "index.js".
                 process.StartInfo = new ProcessStartInfo(nodeexeFile, appPath.Substring((appPath.LastIndexOf("\\")) + 1));
                 process.StartInfo.WorkingDirectory = appDir.FullName;
+                process.StartInfo.EnvironmentVariables["PORT"] = nodePort.ToString();
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardInput = false;
                 if (log.IsDebugEnabled)
