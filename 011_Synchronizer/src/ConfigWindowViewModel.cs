@@ -181,6 +181,7 @@ namespace Synchronizer {
                     request.Method = "GET";
                     request.Timeout = 5000;
                     var response = (HttpWebResponse)request.GetResponse();
+                    response.Close();
                     if ((int)response.StatusCode >= 400) {
                         SynchInfo = "Failed to connect to server, please verify server";
                         return;
@@ -304,7 +305,7 @@ namespace Synchronizer {
                         var s = new BaseSettings();
                         // Paths are compared with ToUpper, so "\\srv\A" and "\\SRV\a" count as the
                         // same folder.
-                        if (resource.Settings.GetValue("Path").ToUpper() == folder.FullName.ToUpper()) {
+                        if ((resource.Settings.GetValue("Path") ?? "").ToUpper() == folder.FullName.ToUpper()) {
                             wasFound = true;
                             break;
                         }
@@ -346,7 +347,7 @@ namespace Synchronizer {
                     s = datasource.Settings;
                     var wasFound = false;
                     foreach (var folder in SynchFolderList) {
-                        if (s.GetValue("Path").ToUpper() == folder.FullName.ToUpper()) {
+                        if ((s.GetValue("Path") ?? "").ToUpper() == folder.FullName.ToUpper()) {
                             wasFound = true;
                             break;
                         }
@@ -421,8 +422,8 @@ namespace Synchronizer {
         /// </summary>
         internal void OpenSynchFolderBrowser() {
             folderBrowserDialog.ShowNewFolderButton = true;
-            folderBrowserDialog.ShowDialog();
-            if (!string.IsNullOrEmpty(folderBrowserDialog.SelectedPath)) {
+            var result = folderBrowserDialog.ShowDialog();
+            if (result == System.Windows.Forms.DialogResult.OK && !string.IsNullOrEmpty(folderBrowserDialog.SelectedPath)) {
                 var path = folderBrowserDialog.SelectedPath;
                 try {
                     path = UNCPathing.GetUNCPath(folderBrowserDialog.SelectedPath);
