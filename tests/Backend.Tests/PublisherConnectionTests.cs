@@ -86,7 +86,7 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void ARefusedRegistrationBacksOffInsteadOfRetryingAtOnce()
+        public void ARefusedRegistrationBacksOffInsteadOfRetryingAtOnceAndAnEventMeanwhileDoesNotEndIt()
         {
             using (var server = ServiceRun.FreshStandIn())
             {
@@ -95,13 +95,30 @@ namespace Backend.Tests
                 {
                     Wait.ForLog("Trying again at");
                     System.Threading.Thread.Sleep(3000);
+                    var identifier = new BaseSettings(Config("service.config")).GetValue("Identifier", "Service");
+                    Assert.Equal(1, server.Hub.Send(identifier, "AddServiceEvent", JObject.Parse("{'EventType':'DataSourcesChanged'}")));
+                    server.ForbidServices = false;
+                    Wait.ForLog("Valvavel Sync is registered");
                 }
                 var log = Wait.Read(ServiceRun.Log);
                 var line = log.Split('\n').Single(l => l.Contains("The server refused to look up this computer's service"));
                 var loggedAt = TimeSpan.Parse(line.Substring(11, 8));
                 var retryAt = TimeSpan.Parse(line.Substring(line.IndexOf("Trying again at ") + 16, 8));
                 Assert.True((retryAt - loggedAt + TimeSpan.FromDays(1)).TotalSeconds % 86400 >= 29, line);
-                Assert.Empty(server.Services);
+                Assert.Single(server.Services);
+            }
+        }
+
+        [Fact]
+        public void AStoredLoginIsTheOneReadBack()
+        {
+            var tokens = new TokensRepository();
+            var service = new TokenService();
+            foreach (var email in new[] { "first@example.com", "second@example.com" })
+            {
+                var grant = service.Grant(new System.Collections.Generic.Dictionary<string, string> { ["grant_type"] = "password", ["username"] = email });
+                tokens.StoreValvavelToken(new QuataVel.Http.Models.ValvavelToken((string)grant["access_token"], (string)grant["refresh_token"]));
+                Assert.Equal((string)grant["refresh_token"], tokens.GetStoredToken().RefreshToken);
             }
         }
 

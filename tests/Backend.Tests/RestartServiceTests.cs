@@ -32,11 +32,11 @@ namespace Backend.Tests
         private string Calls => Wait.Read(Path.Combine(_record, "calls.log"));
         private string State => Wait.Read(Path.Combine(_record, "BelsaZa_10.service"));
 
-        private static void Run(string arguments)
+        private static void Run(string arguments, string workingDirectory = null)
         {
-            var process = Process.Start(new ProcessStartInfo("mono", "RestartService.exe " + arguments)
+            var process = Process.Start(new ProcessStartInfo("mono", Path.Combine(ServiceRun.Folder, "RestartService.exe") + " " + arguments)
             {
-                WorkingDirectory = ServiceRun.Folder, UseShellExecute = false
+                WorkingDirectory = workingDirectory ?? ServiceRun.Folder, UseShellExecute = false
             });
             Assert.True(process.WaitForExit(60000));
         }
@@ -77,6 +77,32 @@ namespace Backend.Tests
             Assert.Contains("browser http://127.0.0.1:1/page\n", Calls);
         }
     
+        [Fact]
+        public void NodeAndServerInstallerRunTheAppFromTheInstallFolderOnThePortGiven()
+        {
+            // The app tells the port it was given, answers /ready on it and ends after a few seconds.
+            const string app = "require('fs').writeFileSync(__dirname + '/port.txt', String(process.env.PORT));\n" +
+                "require('http').createServer((q, s) => s.end('ready')).listen(+process.env.PORT || 0);\nsetTimeout(() => process.exit(0), 3000);\n";
+            var folders = new[] { Path.Combine(ServiceRun.Folder, "tools", "node"), Path.Combine(ServiceRun.Folder, "tools", "serverinstallerservice"), Path.Combine(ServiceRun.Folder, "myapp") };
+            try
+            {
+                foreach (var folder in folders) Directory.CreateDirectory(folder);
+                File.Copy(Path.Combine(Tools, "node.exe"), Path.Combine(folders[0], "node.exe"), true);
+                Process.Start("chmod", "+x " + Path.Combine(folders[0], "node.exe")).WaitForExit();
+                File.WriteAllText(Path.Combine(folders[1], "index.js"), app);
+                File.WriteAllText(Path.Combine(folders[2], "index.js"), app);
+
+                Run("/node myapp/index.js / 3123");
+                Assert.Equal("3123", File.ReadAllText(Path.Combine(folders[2], "port.txt")));
+                Run("/serverinstaller", Path.GetTempPath());
+                Assert.Equal("3005", File.ReadAllText(Path.Combine(folders[1], "port.txt")));
+            }
+            finally
+            {
+                foreach (var folder in folders) Directory.Delete(folder, true);
+            }
+        }
+
         [Fact]
         public void UpgradeAndRestartEventsRunRestartServiceWithTheLatestVersionFromTheServer()
         {

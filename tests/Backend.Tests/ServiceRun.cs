@@ -43,9 +43,10 @@ namespace Backend.Tests
 
         /// <summary>
         /// A clean program folder whose service.config points at a stand-in on a free port; with
-        /// signIn, a login from the stand-in is stored as the sign-in wizard would.
+        /// signIn, a login from the stand-in is stored as the sign-in wizard would; pluginSettings
+        /// start the synchronized folder plugin's config.
         /// </summary>
-        public static StandInServer FreshStandIn(bool signIn = true, string extraSettings = "")
+        public static StandInServer FreshStandIn(bool signIn = true, string extraSettings = "", string pluginSettings = null)
         {
             foreach (var folder in new[] { "config", "logs" })
             {
@@ -59,6 +60,7 @@ namespace Backend.Tests
             File.WriteAllText(Path.Combine(Folder, "config", "service.config"), "{" +
                 Setting("ServerConnection", "Host", "127.0.0.1") + "," + Setting("ServerConnection", "Port", port.ToString()) + "," +
                 Setting("SecurityTokenServiceSettings", "Issuer", "http://127.0.0.1:" + port + "/") + extraSettings + "}");
+            if (pluginSettings != null) File.WriteAllText(Path.Combine(Folder, "config", "synchronizedFolder.config"), "{" + pluginSettings + "}");
             var server = new StandInServer(port);
             server.Start();
             if (signIn) Program.SignIn(port, "sync@example.com");

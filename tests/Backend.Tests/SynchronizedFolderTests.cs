@@ -12,8 +12,13 @@ namespace Backend.Tests
     public class SynchronizedFolderTests : IDisposable
     {
         private readonly DirectoryInfo _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sync-" + Guid.NewGuid()));
+        private static readonly string Broken = Path.Combine(ServiceRun.Folder, "broken-role-plugin.dll");
 
-        public void Dispose() => _folder.Delete(true);
+        public void Dispose()
+        {
+            _folder.Delete(true);
+            File.Delete(Broken);
+        }
 
         private static string InFolder(StandInServer server, int folderId)
         {
@@ -38,7 +43,10 @@ namespace Backend.Tests
         {
             Write("a.txt", "one");
             Write("b.txt", "two");
-            using (var server = ServiceRun.FreshStandIn())
+            // A file that is no assembly, named like a role and a plugin, and an unreadable active flag
+            // in the plugin's config are passed over.
+            File.WriteAllText(Broken, "no assembly");
+            using (var server = ServiceRun.FreshStandIn(pluginSettings: "\"IsActive\": { \"Name\": \"IsActive\", \"Category\": \"\", \"Value\": \"yes\" }"))
             using (ServiceRun.Start())
             {
                 Wait.ForLog("Valvavel Sync is registered");
@@ -99,6 +107,13 @@ namespace Backend.Tests
                     new JObject { ["RetryOnErrorInterval"] = "00:00:07" });
                 Send(server, "ServiceChanged");
                 Wait.Until(() => Wait.Read(Path.Combine(ServiceRun.Folder, "config", "synchronizedFolder.config")).Contains("00:00:07"));
+
+                // A refused upload leaves no copy of the file behind.
+                lock (server.Sync) server.Folders.RemoveAll(f => (int)f["Id"] == folderId);
+                File.WriteAllText(Path.Combine(second.FullName, "new.txt"), "new");
+                ServiceRun.Admin(server, "POST", "events/datasource", new { eventType = "SyncNow", identifier });
+                Wait.ForLog("Failed to upload file: new.txt");
+                Assert.Empty(Directory.GetFiles(Path.Combine(ServiceRun.Folder, "temp"), "*.txt"));
             }
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
@@ -26,17 +27,17 @@ namespace Backend.Tests
         {
             var output = Path.GetTempFileName();
             var target = "target-" + Guid.NewGuid() + ".sh";
-            File.WriteAllText(Path.Combine(ServiceRun.Folder, target), "#!/bin/sh\nsleep 1\necho \"$@\" > " + output + "\n");
+            File.WriteAllText(Path.Combine(ServiceRun.Folder, target), "#!/bin/sh\nsleep 1\nprintf '[%s]' \"$@\" > " + output + "\n");
             Process.Start("chmod", "+x " + Path.Combine(ServiceRun.Folder, target)).WaitForExit();
             try
             {
-                Assert.Equal(0, RunElevated("/wait " + target + " one two"));
-                Assert.Equal("one two\n", File.ReadAllText(output));
+                Assert.Equal(0, RunElevated("/wait " + target + " one \"two and three\""));
+                Assert.Equal("[one][two and three]", File.ReadAllText(output));
 
                 File.Delete(output);
                 Assert.Equal(0, RunElevated(target + " three"));
                 Assert.False(File.Exists(output));
-                Wait.Until(() => File.Exists(output) && File.ReadAllText(output) == "three\n", 10);
+                Wait.Until(() => File.Exists(output) && File.ReadAllText(output) == "[three]", 10);
 
                 Assert.Equal(0, RunElevated("/wait missing-" + target + " four"));
             }
@@ -68,6 +69,7 @@ namespace Backend.Tests
                 }
                 Assert.Equal((true, "http://proxy.local:3128", "alice", "secret", false),
                     (settings.UseProxy, settings.ProxyAddress, settings.ProxyUserName, settings.ProxyPassword, settings.ProxyBypassOnLocal));
+                Assert.Equal("password", settings.Settings.GetValues().Single(s => s.Name == "ProxyPassword").Type);
                 Assert.Equal(new Uri("http://proxy.local:3128"), ((WebProxy)WebRequest.DefaultWebProxy).Address);
 
                 using (var dialog = new Proxy_Configuration(settings))
