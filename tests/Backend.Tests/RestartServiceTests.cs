@@ -74,7 +74,7 @@ namespace Backend.Tests
             Assert.Contains("STATE=RUNNING", State);
 
             Run("/browse http://127.0.0.1:1/page");
-            Assert.Contains("browser http://127.0.0.1:1/page\n", Calls);
+            Wait.Until(() => Calls.Contains("browser http://127.0.0.1:1/page\n"), 20);
         }
     
         [Fact]
