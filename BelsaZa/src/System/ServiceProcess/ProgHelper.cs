@@ -36,9 +36,9 @@ namespace System.ServiceProcess
                 // are skipped.
                 foreach (ServiceBase service in ServicesToRun)
                 {
-                    if (service is ICmdLineStarter)
+                    if (service is ICmdLineStarter starter)
                     {
-                        ((ICmdLineStarter)service).CmdStart(args);
+                        starter.CmdStart(args);
                     }
                 }
 
@@ -66,9 +66,9 @@ namespace System.ServiceProcess
                 // here after Escape.
                 foreach (ServiceBase service in ServicesToRun)
                 {
-                    if (service is ICmdLineStarter)
+                    if (service is ICmdLineStarter starter)
                     {
-                        ((ICmdLineStarter)service).CmdStop();
+                        starter.CmdStop();
                     }
                 }
             }

@@ -5,7 +5,7 @@ namespace BelsaZa
 {
     public static class ProgHelper
     {
-        public static void DoWork(ServiceBase[] ServicesToRun, System.String[] args)
+        public static void DoWork(ServiceBase[] ServicesToRun, string[] args)
         {
             bool isConsoleMode = false;
             foreach (var arg in args)

@@ -70,13 +70,13 @@ namespace System.ServiceProcess
                 traceCategory = CmdLineServiceParameters.DEFAULT_CATEGORY;
                 var valeur = string.Empty;
                 // Every key is visited; unknown keys are skipped.
-                foreach (var clef in System.Configuration.ConfigurationManager.AppSettings)
+                foreach (string clef in System.Configuration.ConfigurationManager.AppSettings)
                 {
                     //selectionne la clef voulue
-                    switch (clef as string)
+                    switch (clef)
                     {
                         case "CmdLineService.retryNumberAuthorized":
-                            valeur = System.Configuration.ConfigurationManager.AppSettings[clef as string];
+                            valeur = System.Configuration.ConfigurationManager.AppSettings[clef];
                             // An empty value keeps the default of 3 set above.
                             if (string.IsNullOrEmpty(valeur))
                             {
@@ -91,7 +91,7 @@ namespace System.ServiceProcess
                             }
                             continue;
                         case "CmdLineService.logLevelRequired":
-                            valeur = System.Configuration.ConfigurationManager.AppSettings[clef as string];
+                            valeur = System.Configuration.ConfigurationManager.AppSettings[clef];
                             if (!string.IsNullOrEmpty(valeur))
                             {
                                 // Same rule as above; values outside 0 to 4 are rejected by the
@@ -106,7 +106,7 @@ namespace System.ServiceProcess
                             traceSwitch.Level = (TraceLevel)logLevelRequired;
                             continue;
                         case "CmdLineService.traceCategory":
-                            valeur = System.Configuration.ConfigurationManager.AppSettings[clef as string];
+                            valeur = System.Configuration.ConfigurationManager.AppSettings[clef];
                             // An empty category leaves trace lines untagged, see TraceInfo.
                             if (!string.IsNullOrEmpty(valeur))
                             {
