@@ -40,9 +40,9 @@ namespace SolreVan.Proxy
         /// Three modes are stored with two fields. The system (IE) proxy is UseProxy with an empty
         /// address, a custom proxy is UseProxy with an address, and no proxy is UseProxy false.
         /// </summary>
-        private void a_load(object sender, EventArgs e)
+        private void Proxy_Configuration_Load(object sender, EventArgs e)
         {
-            // Setting Checked fires a_proxy_change, which clears the text boxes for non-custom
+            // Setting Checked fires radioButton_CheckedChanged, which clears the text boxes for non-custom
             // modes. The text boxes are therefore filled only after the radio buttons are set.
             radioButton_IE.Checked = ServerConf.UseProxy && String.IsNullOrEmpty(ServerConf.ProxyAddress);
             radioButton_CUSTOM.Checked = ServerConf.UseProxy && !String.IsNullOrEmpty(ServerConf.ProxyAddress);
@@ -53,7 +53,7 @@ namespace SolreVan.Proxy
             chk_ProxyBypassOnLocal.Checked = ServerConf.ProxyBypassOnLocal;
         }
 
-        private void a_save(object sender, EventArgs e)
+        private void btn_save_Click(object sender, EventArgs e)
         {
             // Any mode other than "No Proxy" turns UseProxy on. The IE mode is then marked by
             // blanking the address.
@@ -86,7 +86,7 @@ namespace SolreVan.Proxy
             Close();
         }
 
-        private void a_cancel(object sender, EventArgs e)
+        private void btn_cancel_Click(object sender, EventArgs e)
         {
             Close();
         }
@@ -96,7 +96,7 @@ namespace SolreVan.Proxy
         /// unchecked as well as the one being checked. It acts only on the final state of
         /// radioButton_CUSTOM.
         /// </summary>
-        private void a_proxy_change(object sender, EventArgs e)
+        private void radioButton_CheckedChanged(object sender, EventArgs e)
         {
             if (radioButton_CUSTOM.Checked)
             {
@@ -221,7 +221,7 @@ namespace SolreVan.Proxy
             btn_cancel.TabIndex = 8;
             btn_cancel.Text = "Cancel";
             btn_cancel.UseVisualStyleBackColor = true;
-            btn_cancel.Click += a_cancel;
+            btn_cancel.Click += btn_cancel_Click;
             // 
             // btn_save
             // 
@@ -231,7 +231,7 @@ namespace SolreVan.Proxy
             btn_save.TabIndex = 9;
             btn_save.Text = "Save";
             btn_save.UseVisualStyleBackColor = true;
-            btn_save.Click += a_save;
+            btn_save.Click += btn_save_Click;
             // 
             // label5
             // 
@@ -261,7 +261,7 @@ namespace SolreVan.Proxy
             radioButton_IE.TabStop = true;
             radioButton_IE.Text = "IE";
             radioButton_IE.UseVisualStyleBackColor = true;
-            radioButton_IE.CheckedChanged += a_proxy_change;
+            radioButton_IE.CheckedChanged += radioButton_CheckedChanged;
             // 
             // radioButton_NO
             // 
@@ -273,7 +273,7 @@ namespace SolreVan.Proxy
             radioButton_NO.TabStop = true;
             radioButton_NO.Text = "No Proxy";
             radioButton_NO.UseVisualStyleBackColor = true;
-            radioButton_NO.CheckedChanged += a_proxy_change;
+            radioButton_NO.CheckedChanged += radioButton_CheckedChanged;
             // 
             // radioButton_CUSTOM
             // 
@@ -285,7 +285,7 @@ namespace SolreVan.Proxy
             radioButton_CUSTOM.TabStop = true;
             radioButton_CUSTOM.Text = "Custom Proxy";
             radioButton_CUSTOM.UseVisualStyleBackColor = true;
-            radioButton_CUSTOM.CheckedChanged += a_proxy_change;
+            radioButton_CUSTOM.CheckedChanged += radioButton_CheckedChanged;
             // 
             // Proxy_Configuration
             // 
@@ -307,7 +307,7 @@ namespace SolreVan.Proxy
             Controls.Add(label1);
             Name = "Proxy_Configuration";
             Text = "Proxy_Configuration";
-            Load += a_load;
+            Load += Proxy_Configuration_Load;
             ResumeLayout(false);
             PerformLayout();
         }

@@ -18,10 +18,10 @@ namespace SolreVan.Proxy
 
             if (internetSettings != null)
             {
-                object key2 = internetSettings.GetValue(key);
-                if (key2 != null)
+                object value = internetSettings.GetValue(key);
+                if (value != null)
                 {
-                    return key2.ToString();
+                    return value.ToString();
                 }
             }
 

@@ -272,10 +272,10 @@ namespace SolreVan.Core
 
             // The embedded template has the placeholders [LOG_DIR], [MEASURE_LOG_LEVEL] and
             // [LOG_LEVEL]. The measure level is always DEBUG.
-            var logsz = Properties.Resources.log;
-            logsz = logsz.Replace("[LOG_DIR]", logFolder.FullName);
-            logsz = logsz.Replace("[MEASURE_LOG_LEVEL]", "DEBUG");
-            logsz = logsz.Replace("[LOG_LEVEL]", ServerConfiguration.Instance.ServerSettings.LogLevel);
+            var logConfigText = Properties.Resources.log;
+            logConfigText = logConfigText.Replace("[LOG_DIR]", logFolder.FullName);
+            logConfigText = logConfigText.Replace("[MEASURE_LOG_LEVEL]", "DEBUG");
+            logConfigText = logConfigText.Replace("[LOG_LEVEL]", ServerConfiguration.Instance.ServerSettings.LogLevel);
 
             try
             {
@@ -290,7 +290,7 @@ namespace SolreVan.Core
 
             FileStream fileStream = logConfig.Create();
             var streamWriter = new StreamWriter(fileStream);
-            streamWriter.Write(logsz);
+            streamWriter.Write(logConfigText);
             streamWriter.Close();
             fileStream.Close();
 

@@ -294,7 +294,7 @@ namespace Valvavel.Server.Roles.InputRole.Contract
                 var timeout = DateTime.UtcNow.AddMinutes(20);
                 while (mediaResult.MediaStatus == MediaStatuses.Waiting)
                 {
-                    if (IsRunning == false)
+                    if (!IsRunning)
                     {
                         throw new Exception("Aborting media upload since datasource is stopped");
                     }

@@ -146,14 +146,14 @@ namespace SolreVan.Managers
             log.Info("Roles directory: " + rolesDirectory.FullName);
 
             IEnumerable<FileInfo> files = rolesDirectory.GetFiles("*.dll");
-            var interfa = typeof(IRole);
-            foreach (var finfo in files.Where(a => a.Name.ToLower().Contains("role")))
+            var roleInterface = typeof(IRole);
+            foreach (var fileInfo in files.Where(a => a.Name.ToLower().Contains("role")))
             {
-                log.Debug("Load file: " + finfo.Name);
+                log.Debug("Load file: " + fileInfo.Name);
                 try
                 {
                     var found = false;
-                    var assembly = Assembly.LoadFile(finfo.FullName);
+                    var assembly = Assembly.LoadFile(fileInfo.FullName);
                     log.Debug("Examine assembly " + assembly.FullName);
                     foreach (Type type in assembly.GetTypes())
                     {
@@ -164,10 +164,10 @@ namespace SolreVan.Managers
 
                         Type[] interfaces = type.GetInterfaces();
                         var roleFound = false;
-                        foreach (Type loType in interfaces)
+                        foreach (Type interfaceType in interfaces)
                         {
                             // Only a direct match on IRole counts, as reported by GetInterfaces.
-                            if (loType == interfa) roleFound = true;
+                            if (interfaceType == roleInterface) roleFound = true;
                         }
 
                         if (!roleFound) continue;
@@ -177,7 +177,7 @@ namespace SolreVan.Managers
                         log.Info("Loaded role with name " + roleName);
                         role.InitRole();
                         log.Info("Initialized role with name " + roleName);
-                        _serverRoles.Add((IRole)role);
+                        _serverRoles.Add(role);
                         // Every loaded input role is kept as InputRole, so the last one loaded is
                         // the one handed to the coordinator.
                         InputRole = role as IInputRole ?? InputRole;
@@ -187,7 +187,7 @@ namespace SolreVan.Managers
 
                     if (!found)
                     {
-                        log.Debug("Ignored " + finfo.Name + ", no suitable interface.");
+                        log.Debug("Ignored " + fileInfo.Name + ", no suitable interface.");
                     }
                 }
                 catch (ReflectionTypeLoadException ex)
@@ -202,7 +202,7 @@ namespace SolreVan.Managers
                 }
                 catch (Exception ex)
                 {
-                    log.Error("Failed to load role from " + finfo.Name + ": " + ex);
+                    log.Error("Failed to load role from " + fileInfo.Name + ": " + ex);
                 }
             }
 

@@ -73,17 +73,17 @@ namespace Valvavel.Server.Cache
                     DateTime flushDate = GetCacheFlushDate();
 
                     bool flushDateCheck = cd.TimeStamp > flushDate;
-                    bool cheDataCheck = false;
+                    bool keyFlushDateCheck = false;
                     if (flushDateCheck)
                     {
                         // Only read when the cache-wide check passed, which saves one store round
                         // trip for entries already out of date.
                         DateTime dateInCache = GetFlushDate(internalKey);
 
-                        cheDataCheck = cd.TimeStamp > dateInCache;
+                        keyFlushDateCheck = cd.TimeStamp > dateInCache;
                     }
 
-                    if (flushDateCheck && cheDataCheck)
+                    if (flushDateCheck && keyFlushDateCheck)
                     {
                         return cd.Data;
                     }
@@ -122,16 +122,16 @@ namespace Valvavel.Server.Cache
                     DateTime flushDate = GetCacheFlushDate();
 
                     bool flushDateCheck = cd.TimeStamp > flushDate;
-                    bool cheDataCheck = false;
+                    bool keyFlushDateCheck = false;
                     if (flushDateCheck)
                     {
                         DateTime dateInCache = GetFlushDate(internalKey);
 
-                        cheDataCheck = cd.TimeStamp > dateInCache;
+                        keyFlushDateCheck = cd.TimeStamp > dateInCache;
                     }
                     // The local entry is removed whether or not it was still valid.
                     CacheData.Remove(internalKey);
-                    if (flushDateCheck && cheDataCheck)
+                    if (flushDateCheck && keyFlushDateCheck)
                     {
                         return cd.Data;
                     }

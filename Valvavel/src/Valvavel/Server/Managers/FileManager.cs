@@ -225,13 +225,13 @@ namespace Valvavel.Server.Managers
                         // The drive letter is taken from the text before the first colon of the
                         // Www path. A path with no colon, such as a UNC share, passes the whole
                         // path to DriveInfo, which throws.
-                        var driveLet = ServerConfiguration.Instance.StorageSettings.GetFolder(FOLDERS.Www).FullName.Split(':')[0];
+                        var driveLetter = ServerConfiguration.Instance.StorageSettings.GetFolder(FOLDERS.Www).FullName.Split(':')[0];
 
-                        DriveInfo driveInfo = new DriveInfo(driveLet);
+                        DriveInfo driveInfo = new DriveInfo(driveLetter);
                         if (driveInfo != null)
                         {
                             long currentTotalAvailableFreeSpace = driveInfo.AvailableFreeSpace;
-                            log.Info("Available space on " + driveLet + ": is " + currentTotalAvailableFreeSpace / (1024 * 1024) + "Mb");
+                            log.Info("Available space on " + driveLetter + ": is " + currentTotalAvailableFreeSpace / (1024 * 1024) + "Mb");
                             // remove a little extra to get a more stable number (remove) for continuing filling up the 
                             // disk space with additional files..
                             double freePct = Math.Round(currentTotalAvailableFreeSpace * 100.0 / driveInfo.TotalSize);

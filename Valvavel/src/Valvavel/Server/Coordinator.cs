@@ -31,10 +31,10 @@ namespace Valvavel.Server
         }
         private log4net.ILog log = log4net.LogManager.GetLogger(typeof(Coordinator));
 
-        private RUN_MODE rMode;
+        private RUN_MODE runMode;
         private RUN_MODE saveMode;
         private Queue<RUN_MODE> jobList;
-        private DateTime lasRegisterAttempt = DateTime.MinValue;
+        private DateTime lastRegisterAttempt = DateTime.MinValue;
         private DateTime nextPrimaryCheck = DateTime.MinValue;
         private string loginToken;
         private Thread runThread;
@@ -174,7 +174,7 @@ namespace Valvavel.Server
         /// </summary>
         private void Run()
         {
-            while (run == true)
+            while (run)
             {
                 try
                 {
@@ -183,29 +183,29 @@ namespace Valvavel.Server
                     //Login
                     //Check if is login connection is ready
 
-                    if (_serverConnection.IsConnectionReady == false)
+                    if (!_serverConnection.IsConnectionReady)
                     {
-                        rMode = RUN_MODE.LOGIN;
+                        runMode = RUN_MODE.LOGIN;
                     }
 
                     //Check if there are some jobs waiting, and no login is needed
                     lock (jobList)
-                    if ((jobList.Count > 0) && (rMode != RUN_MODE.LOGIN))
+                    if ((jobList.Count > 0) && (runMode != RUN_MODE.LOGIN))
                     {
-                        saveMode = rMode;
-                        rMode = jobList.Dequeue();
+                        saveMode = runMode;
+                        runMode = jobList.Dequeue();
                     }
 
                     try
                     {
-                        switch (rMode)
+                        switch (runMode)
                         {
                             case RUN_MODE.LOGIN:
                                 log.Info("Coordinator is in LOGIN");
-                                if (_serverConnection.IsConnectionReady == true)
+                                if (_serverConnection.IsConnectionReady)
                                 {
                                     //We are logged in, so move on to register
-                                    rMode = RUN_MODE.REGISTER;
+                                    runMode = RUN_MODE.REGISTER;
                                 }
                                 else if (coreRole != null)
                                 {
@@ -221,7 +221,7 @@ namespace Valvavel.Server
                                 ConnectToEventsHub();
                                 if (RegisterService())
                                 {
-                                    rMode = RUN_MODE.RUN;
+                                    runMode = RUN_MODE.RUN;
                                 }
                                 else
                                 {
@@ -237,7 +237,7 @@ namespace Valvavel.Server
                             case RUN_MODE.UPDATE:
                                 log.Info("Coordinator is in UPDATE");
                                 UpdateService();
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                             case RUN_MODE.PLAYERS_CHANGED:
                                 log.Info("Coordinator is in PLAYERS_CHANGED");
@@ -249,7 +249,7 @@ namespace Valvavel.Server
                                 {
                                     log.Info("Ignoring players since no output role was found");
                                 }
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                             case RUN_MODE.UPDATE_PLAYER_PACKAGE:
                                 log.Info("Coordinator is in UPDATE_PLAYER_PACKAGE");
@@ -261,7 +261,7 @@ namespace Valvavel.Server
                                 {
                                     log.Info("Ignoring Update players package since no output role was found");
                                 }
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                             case RUN_MODE.DATA_SOURCES_CHANGED:
                                 log.Info("Coordinator is in DATA_SOURCES_CHANGED");
@@ -273,27 +273,27 @@ namespace Valvavel.Server
                                 {
                                     log.Info("Ignoring data sources since no input role was found");
                                 }
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                             case RUN_MODE.SERVER_RESTART:
                                 log.Info("Coordinator is in SERVER_RESTART");
                                 RestartServer();
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                             case RUN_MODE.SERVER_UPGRADE:
                                 log.Info("Coordinator is in SERVICE_UPGRADE");
                                 UpgradeService();
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                         }
                     }
                     catch (Exception ex)
                     {
-                        log.Warn("Failed to execute command " + rMode.ToString());
+                        log.Warn("Failed to execute command " + runMode.ToString());
                         log.Error("Error details: ", ex);
                         SleepTime = conf.ServerSettings.ServerRetryInterval;
                         log.Info("Wait " + conf.ServerSettings.ServerRetryInterval.TotalSeconds + " before retry");
-                        rMode = IsRegistered ? RUN_MODE.RUN : RUN_MODE.REGISTER;
+                        runMode = IsRegistered ? RUN_MODE.RUN : RUN_MODE.REGISTER;
                     }
                     lock (jobList)
                     jobList.TrimExcess();
@@ -303,7 +303,7 @@ namespace Valvavel.Server
                 catch (Exception ex)
                 {
                     log.Error("Failed to execute command. ", ex);
-                    rMode = RUN_MODE.RUN;
+                    runMode = RUN_MODE.RUN;
                     Thread.Sleep(1000);
                 }
             }
@@ -466,7 +466,7 @@ namespace Valvavel.Server
         {
             bool success = false;
 
-            if (lasRegisterAttempt.AddSeconds(30) < DateTime.Now)
+            if (lastRegisterAttempt.AddSeconds(30) < DateTime.Now)
             {
                 try
                 {
@@ -555,7 +555,7 @@ namespace Valvavel.Server
                 }
                 finally
                 {
-                    lasRegisterAttempt = DateTime.Now;
+                    lastRegisterAttempt = DateTime.Now;
                 }
             }
             return success;

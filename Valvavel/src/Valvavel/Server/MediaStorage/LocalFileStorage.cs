@@ -406,28 +406,28 @@ namespace Valvavel.Server.MediaStorage
                 log.Info("Copying file \"" + destinationFile.FullName + "\" to \"" + newDestinationFile.FullName + "\"");
                 destinationFile.CopyTo(newDestinationFile.FullName);
 
-                var originalFolder1 = new DirectoryInfo(Path.Combine(destinationFile.Directory.FullName, oldIdentifier));
-                if (originalFolder1.Exists)
+                var originalMediaFolder = new DirectoryInfo(Path.Combine(destinationFile.Directory.FullName, oldIdentifier));
+                if (originalMediaFolder.Exists)
                 {
-                    var destinationFolder1 = new DirectoryInfo(Path.Combine(newDestinationFile.Directory.FullName, identifier));
-                    foreach (var folder in Directory.GetDirectories(originalFolder1.FullName, "*", SearchOption.AllDirectories))
+                    var destinationMediaFolder = new DirectoryInfo(Path.Combine(newDestinationFile.Directory.FullName, identifier));
+                    foreach (var folder in Directory.GetDirectories(originalMediaFolder.FullName, "*", SearchOption.AllDirectories))
                     {
-                        Directory.CreateDirectory(folder.Replace(originalFolder1.FullName, destinationFolder1.FullName));
+                        Directory.CreateDirectory(folder.Replace(originalMediaFolder.FullName, destinationMediaFolder.FullName));
                     }
 
-                    if (!destinationFolder1.Exists) destinationFolder1.Create();
+                    if (!destinationMediaFolder.Exists) destinationMediaFolder.Create();
 
-                    foreach (var files in Directory.GetFiles(originalFolder1.FullName, "*.*", SearchOption.AllDirectories))
+                    foreach (var files in Directory.GetFiles(originalMediaFolder.FullName, "*.*", SearchOption.AllDirectories))
                     {
-                        File.Copy(files, files.Replace(originalFolder1.FullName, destinationFolder1.FullName), true);
+                        File.Copy(files, files.Replace(originalMediaFolder.FullName, destinationMediaFolder.FullName), true);
                     }
                 }
 
                 //Copy thumbnails
                 try
                 {
-                    var oldMediaVolderInfo = GetLocalFile(oldIdentifier, extension, oldSiteIdentifier, AldeVel.Services.MediaStorageCategories.Thumbnail);
-                    var originalFolder = oldMediaVolderInfo.Directory;
+                    var oldMediaFolderInfo = GetLocalFile(oldIdentifier, extension, oldSiteIdentifier, AldeVel.Services.MediaStorageCategories.Thumbnail);
+                    var originalFolder = oldMediaFolderInfo.Directory;
                     originalFolder.Refresh();
 
                     foreach (var thumbnail in originalFolder.GetFiles(oldIdentifier + "*.*"))

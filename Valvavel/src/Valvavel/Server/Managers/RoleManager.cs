@@ -176,7 +176,7 @@ namespace Valvavel.Server.Managers
                     log.Debug("Examine assembly " + asembly.FullName);
                     foreach (var type in asembly.GetTypes())
                     {
-                        if (type.IsClass == true && !type.IsNotPublic && !type.IsAbstract)
+                        if (type.IsClass && !type.IsNotPublic && !type.IsAbstract)
                         {                           
                             Type[] types = type.GetInterfaces();
                             bool matchedInterface = false;
@@ -190,7 +190,7 @@ namespace Valvavel.Server.Managers
                                     matchedInterface = true;
                                 }
                             }
-                            if (matchedInterface == true)
+                            if (matchedInterface)
                             {
 
                                 log.Debug("Create instance");

@@ -34,7 +34,7 @@ namespace SolreVan
             SERVER_UPGRADE,
             UPDATE_PLAYER_PACKAGE,
         }
-        private RUN_MODE rMode;
+        private RUN_MODE runMode;
         private RUN_MODE saveMode;
         private Queue<RUN_MODE> jobList;
         private string loginToken;
@@ -142,23 +142,23 @@ namespace SolreVan
                     TimeSpan waittime = new TimeSpan(0, 0, 0, 0, 250);
                     if (!_publisherService.IsRealtimeConnectionReady)
                     {
-                        rMode = RUN_MODE.LOGIN;
+                        runMode = RUN_MODE.LOGIN;
                     }
                     lock (jobList)
-                    if (jobList.Count > 0 && rMode != RUN_MODE.LOGIN)
+                    if (jobList.Count > 0 && runMode != RUN_MODE.LOGIN)
                     {
-                        saveMode = rMode;
-                        rMode = jobList.Dequeue();
+                        saveMode = runMode;
+                        runMode = jobList.Dequeue();
                     }
                     try
                     {
-                        switch (rMode)
+                        switch (runMode)
                         {
                             case RUN_MODE.LOGIN:
                                 log.Info($"Coordinator is in LOGIN (connection ready: {_publisherService.IsConnectionReady}, realtime connection ready: {_publisherService.IsRealtimeConnectionReady})");
                                 if (_publisherService.IsConnectionReady && _publisherService.IsRealtimeConnectionReady)
                                 {
-                                    rMode = RUN_MODE.REGISTER;
+                                    runMode = RUN_MODE.REGISTER;
                                 }
                                 else
                                 {
@@ -174,7 +174,7 @@ namespace SolreVan
                                 ConnectToEventsHub();
                                 if (RegisterService())
                                 {
-                                    rMode = RUN_MODE.RUN;
+                                    runMode = RUN_MODE.RUN;
                                 }
                                 else
                                 {
@@ -190,7 +190,7 @@ namespace SolreVan
                             case RUN_MODE.UPDATE:
                                 log.Info("Coordinator is in UPDATE");
                                 UpdateService();
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                             case RUN_MODE.DATA_SOURCES_CHANGED:
                                 log.Info("Coordinator is in DATA_SOURCES_CHANGED");
@@ -202,32 +202,32 @@ namespace SolreVan
                                 {
                                     log.Info("Ignoring data sources since no input role was found");
                                 }
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                             case RUN_MODE.SERVER_RESTART:
                                 log.Info("Coordinator is in SERVER_RESTART");
                                 RestartServer();
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                             case RUN_MODE.SERVER_UPGRADE:
                                 log.Info("Coordinator is in SERVICE_UPGRADE");
                                 UpgradeService();
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                             case RUN_MODE.PLAYERS_CHANGED:
                             case RUN_MODE.UPDATE_PLAYER_PACKAGE:
-                                rMode = saveMode;
+                                runMode = saveMode;
                                 break;
                         }
 
                     }
                     catch (Exception e)
                     {
-                        log.Warn("Failed to execute command " + rMode);
+                        log.Warn("Failed to execute command " + runMode);
                         log.Error("Error details: ", e);
                         waittime = conf.ServerSettings.ServerRetryInterval;
                         log.Info("Wait " + conf.ServerSettings.ServerRetryInterval.TotalSeconds + " before retry");
-                        rMode = IsRegistered ? RUN_MODE.RUN : RUN_MODE.REGISTER;
+                        runMode = IsRegistered ? RUN_MODE.RUN : RUN_MODE.REGISTER;
                     }
 
                     lock (jobList)
@@ -237,7 +237,7 @@ namespace SolreVan
                 catch (Exception e2)
                 {
                     log.Error("Failed to execute command. ", e2);
-                    rMode = RUN_MODE.RUN;
+                    runMode = RUN_MODE.RUN;
                     Thread.Sleep(1000);
                 }
             }
@@ -577,10 +577,10 @@ namespace SolreVan
             {
                 try
                 {
-                    FileInfo finfo = new FileInfo(Path.Combine(ServerConfiguration.RunningDir, "config", "BelsaZa.config"));
+                    FileInfo configFile = new FileInfo(Path.Combine(ServerConfiguration.RunningDir, "config", "BelsaZa.config"));
                     string json = JsonConvert.SerializeObject(service, Formatting.Indented);
-                    File.WriteAllText(finfo.FullName, json, Encoding.UTF8);
-                    Valvavel.Utils.Tools.Files.AllowAllUsersAccess(finfo);
+                    File.WriteAllText(configFile.FullName, json, Encoding.UTF8);
+                    Valvavel.Utils.Tools.Files.AllowAllUsersAccess(configFile);
                 }
                 catch (Exception e)
                 {
