@@ -102,10 +102,10 @@ namespace Valvavel.Server.Roles.InputRole
         /// </summary>
         public string GetSettingsTemplate()
         {
-            var sett = new S();
-            sett.Settings = new AldeVel.Models.Settings.BaseSettings();
-            sett.SetAllDefault();
-            return sett.Settings.ToJsonString();
+            var defaultSettings = new S();
+            defaultSettings.Settings = new AldeVel.Models.Settings.BaseSettings();
+            defaultSettings.SetAllDefault();
+            return defaultSettings.Settings.ToJsonString();
         }
 
         #endregion

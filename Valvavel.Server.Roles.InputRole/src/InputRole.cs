@@ -79,32 +79,32 @@ namespace Valvavel.Server.Roles.InputRole
             log.Info("Plugin directory: " + pluginDir.FullName);
 
 
-            FileInfo[] DLLFiles = pluginDir.GetFiles("*.dll");
-            var ift = typeof(IInputPlugin);
+            FileInfo[] dllFiles = pluginDir.GetFiles("*.dll");
+            var pluginInterface = typeof(IInputPlugin);
 
             // Created before the plugins are loaded because each plugin receives this same
             // instance through SetSynchronizationQueue.
             _synchronizationDelegatesQueue = new Queue<Action>();
             // Lets first iterate only through plugin dll's (assuming they have 'plugin' on the name)
-            foreach (var file in DLLFiles.Where(a => a.Name.ToLower().Contains("plugin")))
+            foreach (var file in dllFiles.Where(a => a.Name.ToLower().Contains("plugin")))
             {
                 log.Debug("Load file: " + file.Name);
                 try
                 {
-                    bool ifFound = false;
+                    bool pluginFound = false;
                     Assembly assembly = Assembly.LoadFile(file.FullName);
                     log.Debug("Examine.");
                     foreach (Type type in assembly.GetTypes())
                     {
                         // Only public, concrete classes that directly list IInputPlugin among
                         // their interfaces are instantiated; one DLL may yield several plugins.
-                        if (type.IsClass == true && type.IsNotPublic == false && type.IsAbstract == false)
+                        if (type.IsClass && !type.IsNotPublic && !type.IsAbstract)
                         {
-                            var ff = type.GetInterfaces();
+                            var implementedInterfaces = type.GetInterfaces();
                             bool found = false;
-                            foreach (var ifc in ff)
+                            foreach (var interfaceType in implementedInterfaces)
                             {
-                                if (ifc == ift)
+                                if (interfaceType == pluginInterface)
                                 {
                                     found = true;
                                 }
@@ -114,28 +114,28 @@ namespace Valvavel.Server.Roles.InputRole
                             {
                                 log.Debug("Create instance");
                                 IInputPlugin plugin = (IInputPlugin)Activator.CreateInstance(type);
-                                var pname = plugin.GetPluginName();
+                                var pluginName = plugin.GetPluginName();
                                 plugin.SetSynchronizationQueue(_synchronizationDelegatesQueue);
-                                log.Info("Loaded input plugin " + pname);
+                                log.Info("Loaded input plugin " + pluginName);
                                 plugin.LoadConfig(ServerConfiguration.Instance);
                                 inputPlugins.Add(plugin);
-                                ifFound = true;
+                                pluginFound = true;
                             }
                         }
                     }
-                    if (!ifFound)
+                    if (!pluginFound)
                     {
                         log.Debug("Ignored " + file.Name + ", no suitable interface.");
                     }
                 }
                 catch (System.Reflection.ReflectionTypeLoadException ex)
                 {
-                    var strr = "";
-                    foreach (var type in ex.LoaderExceptions)
+                    var error = "";
+                    foreach (var loaderException in ex.LoaderExceptions)
                     {
-                        strr += type.Message + Environment.NewLine;
+                        error += loaderException.Message + Environment.NewLine;
                     }
-                    log.Error(strr);
+                    log.Error(error);
                 }
                 catch (Exception ex)
                 {
@@ -290,7 +290,7 @@ namespace Valvavel.Server.Roles.InputRole
                         for (int i = DataSources[publisherService.Identifier].Count - 1; i >= 0; i--)
                         {
                             var controller = DataSources[publisherService.Identifier][i];
-                            if (dataSourceModels.Any(a => a.Identifier == controller.Identifier) == false)
+                            if (!dataSourceModels.Any(a => a.Identifier == controller.Identifier))
                             {
                                 deletedSources.Add(controller);
                                 // This datasource is deleted
