@@ -57,13 +57,13 @@ namespace BelsaZaLogin
         /// Get values from form 1.
         /// </summary>
         /// <param name="connection">User connection.</param>
-        /// <param name="userToken1">User connection token.</param>
-        /// <param name="path1">Sync folder path.</param>
+        /// <param name="userToken">User connection token.</param>
+        /// <param name="path">Sync folder path.</param>
         /// <param name="dataSource">datasource</param>
-        public void GetValues(IServerConnection connection, string userToken1, string path1, DataSource dataSource)
+        public void GetValues(IServerConnection connection, string userToken, string path, DataSource dataSource)
         {
-            this.userToken = userToken1;
-            this.path = path1;
+            this.userToken = userToken;
+            this.path = path;
             this.dataSource = dataSource;
             this.connection = connection;
             // If the server returns no screens, no buttons are made, and confirming takes the "No
@@ -71,19 +71,18 @@ namespace BelsaZaLogin
             screens = connection.GetResources<Screen>();
             for (int j = 0; j < screens.Count; j++)
             {
-                Screen one = connection.GetResource<Screen>(screens[j].Id);
+                Screen screenDetails = connection.GetResource<Screen>(screens[j].Id);
                 // A screen counts as linked only if its primary layer has a segment named
                 // SYNC_FAVOURITE_FOLDER_BOOKING inside this fixed date window. This costs two
                 // server calls per screen, so load time grows with the screen count.
-                var result1 = connection.GetLayerBookingSegments(new List<int> { (int)one.PrimaryLayerId }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(a => a.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
+                var syncBookings = connection.GetLayerBookingSegments(new List<int> { (int)screenDetails.PrimaryLayerId }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(segment => segment.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
                 Button check = new Button();
                 check.Font = new Font("Microsoft Sans Serif", 12.25F);
                 check.Location = new Point(0, 0);
                 check.Margin = new Padding(0, 5, 0, 0);
                 check.Padding = new Padding(30, 0, 0, 0);
-                check.Text = screens[j].Name.ToString();
+                check.Text = screens[j].Name;
                 check.Name = "playersButton" + (j + 1).ToString();
-                check.TextAlign = ContentAlignment.MiddleLeft;
                 check.TextAlign = ContentAlignment.MiddleLeft;
                 check.TextImageRelation = TextImageRelation.ImageBeforeText;
                 check.FlatAppearance.BorderSize = 0;
@@ -94,7 +93,7 @@ namespace BelsaZaLogin
                 check.Click += check_Click;
                 flowLayoutPanel1.Controls.Add(check);
                 CheckedPlayers.Add(check);
-                if (result1.Count != 0)
+                if (syncBookings.Count != 0)
                 {
                     // Buttons start grey, so one click turns a screen that already has a sync
                     // booking green. The handler is called directly, since the form may not be
@@ -119,7 +118,6 @@ namespace BelsaZaLogin
         /// </summary>
         void check_Click(Object sender, EventArgs e)
         {
-            var resources = new ComponentResourceManager(typeof(Main));
             var button = sender as Button;
             if (button != null)
             {
@@ -151,8 +149,8 @@ namespace BelsaZaLogin
         /// </summary>
         void donebtn_Click(Object sender, EventArgs e)
         {
-            bool check = false;
-            List<int> a = new List<int>();
+            bool anyChosen = false;
+            List<int> chosenIndexes = new List<int>();
             List<string> enableScreen = new List<string>();
             List<string> disableScreen = new List<string>();
             for (int i = 0; i < CheckedPlayers.Count; i++)
@@ -161,66 +159,66 @@ namespace BelsaZaLogin
                 // chosen, and check_Click is the only place that sets or clears it.
                 if (CheckedPlayers[i].BackColor == ColorTranslator.FromHtml("#7a9b00"))
                 {
-                    // The list a holds the same number of entries as enableScreen, which is why
-                    // a.Count bounds the index into enableScreen.
-                    a.Add(i);
+                    // chosenIndexes holds the same number of entries as enableScreen, which is why
+                    // its Count bounds the index into enableScreen.
+                    chosenIndexes.Add(i);
                     enableScreen.Add(CheckedPlayers[i].Text);
-                    check = true;
+                    anyChosen = true;
                 }
                 else
                 {
                     disableScreen.Add(CheckedPlayers[i].Text);
                 }
             }
-            if (check)
+            if (anyChosen)
             {
-                var ds = connection.GetResource<DataSource>(dataSource.Id);
-                var mf = connection.GetResource<MediaFolder>(ds.MediaLibraryFolder.Id);
-                List<MediaBookingElement> ani = new List<MediaBookingElement>();
+                var serverDataSource = connection.GetResource<DataSource>(dataSource.Id);
+                var mediaFolder = connection.GetResource<MediaFolder>(serverDataSource.MediaLibraryFolder.Id);
+                List<MediaBookingElement> bookingElements = new List<MediaBookingElement>();
                 // The folder is booked as a single element lasting one hour, and the booking uses
                 // the folder item's own media type.
-                ani.Add(new MediaBookingElement(0, mf.FolderMediaItem, new TimeSpan(1, 0, 0), null));
-                List<MediaBooking> ann = new List<MediaBooking>();
-                ann.Add(new MediaBooking(0, "synk", new TimeSpan(1, 0, 0), ani, mf.FolderMediaItem.MediaType));
+                bookingElements.Add(new MediaBookingElement(0, mediaFolder.FolderMediaItem, new TimeSpan(1, 0, 0), null));
+                List<MediaBooking> mediaBookings = new List<MediaBooking>();
+                mediaBookings.Add(new MediaBooking(0, "synk", new TimeSpan(1, 0, 0), bookingElements, mediaFolder.FolderMediaItem.MediaType));
 
-                DateTime starttime = DateTime.Today;
-                starttime = starttime.AddHours(8);
-                DateTime endtime = DateTime.Parse("2512-01-01 00:00");
+                DateTime startTime = DateTime.Today;
+                startTime = startTime.AddHours(8);
+                DateTime endTime = DateTime.Parse("2512-01-01 00:00");
 
-                var lstPlayers = connection.GetResources<Player>();
+                var players = connection.GetResources<Player>();
 
                 foreach (var screen in screens)
                 {
-                    bool isalrdyenbl = false;
-                    for (int i = 0; i < a.Count; i++)
+                    bool isAlreadyEnabled = false;
+                    for (int i = 0; i < chosenIndexes.Count; i++)
                     {
                         // Screens are matched by display name, so two screens with the same name
                         // are both treated as chosen.
                         if (screen.Name == enableScreen[i])
                         {
                             string sync = "SYNC_FAVOURITE_FOLDER_BOOKING";
-                            Screen sc = connection.GetResource<Screen>(screen.Id);
-                            Player pl = connection.GetResource<Player>(sc.Player.Id);
-                            List<Layer> la = new List<Layer>();
-                            if (pl.Screens.Count != 0 && pl.Screens[0].ScreenLayers.Count != 0)
+                            Screen screenDetails = connection.GetResource<Screen>(screen.Id);
+                            Player player = connection.GetResource<Player>(screenDetails.Player.Id);
+                            List<Layer> layers = new List<Layer>();
+                            if (player.Screens.Count != 0 && player.Screens[0].ScreenLayers.Count != 0)
                             {
-                                ScreenLayer sl = pl.Screens[0].ScreenLayers.FirstOrDefault(a1 => a1.LayerProfile.ProfileType == LayerProfileTypes.Primary);
+                                ScreenLayer primaryLayer = player.Screens[0].ScreenLayers.FirstOrDefault(screenLayer => screenLayer.LayerProfile.ProfileType == LayerProfileTypes.Primary);
 
-                                la.Add(sl.Layer);
+                                layers.Add(primaryLayer.Layer);
 
-                                var result1 = connection.GetLayerBookingSegments(new List<int> { (int)la[0].Id }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(a1 => a1.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
-                                if (result1.Count != 0)
+                                var syncBookings = connection.GetLayerBookingSegments(new List<int> { (int)layers[0].Id }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(segment => segment.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
+                                if (syncBookings.Count != 0)
                                 {
-                                    if (result1[0].Name == sync)
+                                    if (syncBookings[0].Name == sync)
                                     {
-                                        isalrdyenbl = true;
+                                        isAlreadyEnabled = true;
                                     }
                                 }
                             }
                             // A chosen screen without the booking gets one on its primary layer.
-                            if (!isalrdyenbl && la.Count != 0)
+                            if (!isAlreadyEnabled && layers.Count != 0)
                             {
-                                connection.CreateResource(new Booking(sync, BookingPriorityOld.Normal, starttime, endtime, false, TimeSpan.Zero, TimeSpan.Zero, la, ann, BookingStatus.Published, "", 0, new TimeSpan(1, 0, 0), ResourceTypes.Layer), false);
+                                connection.CreateResource(new Booking(sync, BookingPriorityOld.Normal, startTime, endTime, false, TimeSpan.Zero, TimeSpan.Zero, layers, mediaBookings, BookingStatus.Published, "", 0, new TimeSpan(1, 0, 0), ResourceTypes.Layer), false);
                             }
                         }
                     }
@@ -232,13 +230,13 @@ namespace BelsaZaLogin
                     {
                         if (screen.Name == disableScreen[i])
                         {
-                            Screen sc = connection.GetResource<Screen>(screen.Id);
-                            var result1 = connection.GetLayerBookingSegments(new List<int> { (int)sc.PrimaryLayerId }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(a1 => a1.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
-                            if (result1.Count != 0)
+                            Screen screenDetails = connection.GetResource<Screen>(screen.Id);
+                            var syncBookings = connection.GetLayerBookingSegments(new List<int> { (int)screenDetails.PrimaryLayerId }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(segment => segment.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
+                            if (syncBookings.Count != 0)
                             {
                                 // Only the first matching booking per unchosen screen is removed.
                                 // Failures are not silenced, because silent is false.
-                                connection.DeleteResource<Booking>(result1[0].Id);
+                                connection.DeleteResource<Booking>(syncBookings[0].Id);
                             }
                         }
                     }
@@ -249,12 +247,12 @@ namespace BelsaZaLogin
             {
                 for (int i = 0; i < screens.Count; i++)
                 {
-                    Screen sc = connection.GetResource<Screen>(screens[i].Id);
+                    Screen screenDetails = connection.GetResource<Screen>(screens[i].Id);
                     // This branch runs when nothing is chosen. Like an unchosen screen above, each
                     // screen's first sync booking on its primary layer is deleted.
-                    var result1 = connection.GetLayerBookingSegments(new List<int> { (int)sc.PrimaryLayerId }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(a1 => a1.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
-                    if (result1.Count != 0)
-                        connection.DeleteResource<Booking>(result1[0].Id);
+                    var syncBookings = connection.GetLayerBookingSegments(new List<int> { (int)screenDetails.PrimaryLayerId }, DateTimeOffset.Parse("2016-03-27 00:00"), DateTimeOffset.Parse("2315-04-15 00:00")).Where(segment => segment.Name == "SYNC_FAVOURITE_FOLDER_BOOKING").ToList();
+                    if (syncBookings.Count != 0)
+                        connection.DeleteResource<Booking>(syncBookings[0].Id);
                 }
                 MessageBox.Show("No screens are now connected to your Sync Folder");
             }
@@ -270,18 +268,18 @@ namespace BelsaZaLogin
         {
             try
             {
-                ServiceController sc = new ServiceController("BelsaZa 10");
-                if (sc.Status == ServiceControllerStatus.Running)
+                ServiceController service = new ServiceController("BelsaZa 10");
+                if (service.Status == ServiceControllerStatus.Running)
                 {
-                    sc.Stop();
+                    service.Stop();
                     int timeoutSeconds = 20;
                     // The wait polls about once a second for up to 20 tries. Refresh is needed
                     // because Status is cached between reads. When the time runs out the loop just
                     // ends, with no error.
-                    while ((sc.Status == ServiceControllerStatus.Running || sc.Status == ServiceControllerStatus.StopPending) && timeoutSeconds-- > 0)
+                    while ((service.Status == ServiceControllerStatus.Running || service.Status == ServiceControllerStatus.StopPending) && timeoutSeconds-- > 0)
                     {
                         Thread.Sleep(1000);
-                        sc.Refresh();
+                        service.Refresh();
                     }
                 }
             }
