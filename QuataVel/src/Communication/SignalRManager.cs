@@ -224,7 +224,7 @@ namespace QuataVel.Communication
 
         private void StartHeartbeat()
         {
-            var th = new Thread(a =>
+            var heartbeatThread = new Thread(a =>
             {
                 while (_running)
                 {
@@ -283,8 +283,8 @@ namespace QuataVel.Communication
             });
 
             // A background thread, so the loop never keeps the process from exiting.
-            th.IsBackground = true;
-            th.Start();
+            heartbeatThread.IsBackground = true;
+            heartbeatThread.Start();
         }
     }
 }

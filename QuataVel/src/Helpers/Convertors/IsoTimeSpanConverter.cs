@@ -12,8 +12,8 @@ namespace QuataVel.Helpers.Convertors
     {
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            var timeSpanValuse = XmlConvert.ToString((TimeSpan)value);
-            serializer.Serialize(writer, timeSpanValuse);
+            var timeSpanValue = XmlConvert.ToString((TimeSpan)value);
+            serializer.Serialize(writer, timeSpanValue);
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)

@@ -36,8 +36,7 @@ namespace QuataVel.Helpers.Parsers
 
             try
             {
-                var parsedContent = JsonConvert.DeserializeObject<TResult>(responseString);
-                return parsedContent;
+                return JsonConvert.DeserializeObject<TResult>(responseString);
             }
             catch (JsonException e)
             {
@@ -73,8 +72,7 @@ namespace QuataVel.Helpers.Parsers
 
             try
             {
-                var parsedContent = JsonConvert.DeserializeObject<ListResult<TResult>>(responseString);
-                return parsedContent;
+                return JsonConvert.DeserializeObject<ListResult<TResult>>(responseString);
             }
             catch (JsonException e)
             {

@@ -43,11 +43,11 @@ namespace QuataVel.Http
         internal static AsyncRetryPolicy<HttpResponseMessage> CreateRetryPolicy()
         {
             // a random jitter keeps concurrent retries from hitting the server at the same moment
-            var jitterier = new Random();
+            var jitterer = new Random();
 
             return HttpPolicyExtensions.HandleTransientHttpError()
                          .WaitAndRetryAsync(3, retryAttempt => TimeSpan.FromSeconds(Math.Pow(2, retryAttempt))
-                                                               + TimeSpan.FromMilliseconds(jitterier.Next(0, 100)));
+                                                               + TimeSpan.FromMilliseconds(jitterer.Next(0, 100)));
         }
 
         public async Task CheckAuthorization(CancellationToken cancellationToken = default)
@@ -101,8 +101,8 @@ namespace QuataVel.Http
             {
                 // The 60 second timeout applies only when the caller passes no token; a caller's
                 // token replaces it instead of being combined with it.
-                var primaryCt = cancellationToken == default ? timeout.Token : cancellationToken;
-                var response = (HttpResponseMessage)null;
+                var requestToken = cancellationToken == default ? timeout.Token : cancellationToken;
+                HttpResponseMessage response = null;
 
                 // Runs before the retry loop, so a token that expires during the retries is not
                 // renewed for those attempts.
@@ -125,7 +125,7 @@ namespace QuataVel.Http
                         attemptMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _authorizationService.AccessToken);
 
                         return await _httpClient.SendAsync(attemptMessage, cToken);
-                    },primaryCt);
+                    },requestToken);
 
                     // 404 is a valid outcome for lookup calls (and Polly does not retry it), so
                     // it is left for the caller to interpret rather than turned into an error

@@ -301,7 +301,7 @@ namespace QuataVel.Services
         {
             // The stream is read in 1024-byte buffers. It is not disposed here, so the caller
             // keeps ownership of it.
-            var content = new StreamContent(stream, 1024);
+            var content = new StreamContent(stream, Constants.StreamContentBufferSize);
             var requestContent = new MultipartFormDataContent();
             requestContent.Add(new StringContent("QuataVel"), "submitter");
             // A folder Id of 0 or less is treated as "no folder", so the field is omitted and the
