@@ -36,12 +36,12 @@ namespace AldeVel.Models.Settings
                 {
                     var val = 0;
                     // The stored value can be either an enum name or its integer value.
-                    var strval = Settings.GetValue("PlaybackMode", "", PlaybackModes.Auto.ToString() ?? "", "playbackmode");
-                    if (!int.TryParse(strval, out val))
+                    var storedValue = Settings.GetValue("PlaybackMode", "", PlaybackModes.Auto.ToString(), "playbackmode");
+                    if (!int.TryParse(storedValue, out val))
                     {
                         // A name that is not in the enum throws here and lands in the catch, which
                         // returns Auto.
-                        val = (int)Enum.Parse(typeof(PlaybackModes), strval);
+                        val = (int)Enum.Parse(typeof(PlaybackModes), storedValue);
                     }
                     // A numeric value is cast without a range check, so any integer passes
                     // through.
@@ -52,7 +52,7 @@ namespace AldeVel.Models.Settings
                     return PlaybackModes.Auto;
                 }
             }
-            set { Settings.SetValue("PlaybackMode", value.ToString() ?? "", "", "playbackmode"); }
+            set { Settings.SetValue("PlaybackMode", value.ToString(), "", "playbackmode"); }
         }
     }
 }

@@ -62,11 +62,11 @@ namespace AldeVel.Models.Settings
                 try
                 {
                     // The value can be a name or an integer. An unknown name returns Auto.
-                    var strval = Settings.GetValue("PlaybackMode", "", PlaybackModes.Auto.ToString(), "playbackmode");
+                    var storedValue = Settings.GetValue("PlaybackMode", "", PlaybackModes.Auto.ToString(), "playbackmode");
                     var val = 0;
-                    if (!int.TryParse(strval, out val))
+                    if (!int.TryParse(storedValue, out val))
                     {
-                        val = (int)Enum.Parse(typeof(PlaybackModes), strval);
+                        val = (int)Enum.Parse(typeof(PlaybackModes), storedValue);
                     }
                     return (PlaybackModes)val;
                 }

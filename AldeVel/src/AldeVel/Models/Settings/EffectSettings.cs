@@ -32,10 +32,10 @@ namespace AldeVel.Models.Settings
             {
                 var durInSecs = 0.6f;
                 // Commas become dots so that "1,5" parses as 1.5 under the invariant culture.
-                var all = Settings.GetValue("TransitionTime", "", "0.6", "string").Replace(",", ".");
+                var storedTime = Settings.GetValue("TransitionTime", "", "0.6", "string").Replace(",", ".");
                 // When parsing fails, TryParse sets durInSecs to 0, and the clamp below then turns
                 // it into 0.1.
-                float.TryParse(all, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out durInSecs);
+                float.TryParse(storedTime, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out durInSecs);
 
                 // This is a lower bound of 0.1 seconds. A stored "0" or "-2" reads back as 0.1.
                 if (durInSecs <= 0.1) durInSecs = 0.1f;

@@ -176,10 +176,10 @@ namespace AldeVel.Models.Settings
                     var val = 0;
                     // The default is the number 1, not a name. In the catch, an unknown name
                     // returns Live.
-                    var strval = Settings.GetValue("PlaybackMode", "", "1", "playbackmode");
-                    if (!int.TryParse(strval, out val))
+                    var storedValue = Settings.GetValue("PlaybackMode", "", "1", "playbackmode");
+                    if (!int.TryParse(storedValue, out val))
                     {
-                        val = (int)Enum.Parse(typeof(PlaybackModes), strval);
+                        val = (int)Enum.Parse(typeof(PlaybackModes), storedValue);
                     }
                     // An integer is cast without a range check.
                     return (PlaybackModes)val;
@@ -189,7 +189,7 @@ namespace AldeVel.Models.Settings
                     return PlaybackModes.Live;
                 }
             }
-            set { Settings.SetValue("PlaybackMode", value.ToString() ?? "", "", "playbackmode"); }
+            set { Settings.SetValue("PlaybackMode", value.ToString(), "", "playbackmode"); }
         }
         [IgnoreDataMember]
         [JsonIgnore]
