@@ -32,10 +32,8 @@ namespace Valvavel.Utils.Json
                 }
             }
 
-            byte[] bytes = compressedBytes;
-
             // now, change representation from bytes to base64 for string it in its final destination
-            return System.Convert.ToBase64String(bytes);
+            return System.Convert.ToBase64String(compressedBytes);
             // This function cannot return null
         }
 

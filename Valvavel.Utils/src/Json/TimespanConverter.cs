@@ -24,9 +24,9 @@ namespace Valvavel.Utils.Json
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             TimeSpan timeSpan = (TimeSpan)value;
-            string lv_timeSpanString = timeSpan.ToString();
+            string timeSpanString = timeSpan.ToString();
 
-            serializer.Serialize(writer, lv_timeSpanString);
+            serializer.Serialize(writer, timeSpanString);
         }
     }
 }

@@ -74,20 +74,20 @@ namespace Valvavel.Utils.Configuration
             get
             {
                 Attribute[] attributes = Attribute.GetCustomAttributes(typeof(T));
-                string conf_name = typeof(T).Name;
+                string configName = typeof(T).Name;
 
                 foreach (Attribute attribute in attributes)
                 {
-                    if (attribute is ConfigName)
+                    if (attribute is ConfigName named)
                     {
-                        conf_name = ((ConfigName)attribute).GetName();
+                        configName = named.GetName();
                         break;
                     }
                 }
 
                 // e.g. a type ServerConnectionSettings without ConfigName is stored as
                 // ServerConnectionSettings.config.
-                return conf_name + ".config";
+                return configName + ".config";
             }
         }
 
