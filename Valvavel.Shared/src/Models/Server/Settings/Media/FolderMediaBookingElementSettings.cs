@@ -47,8 +47,7 @@ namespace Valvavel.Shared.Models.Server.Settings.Media
             get
             {
                 // int.Parse throws on a stored value that is empty or not a number.
-                var did = int.Parse(Settings.GetValue("Take", "", "0", "int"));
-                return did;
+                return int.Parse(Settings.GetValue("Take", "", "0", "int"));
             }
             // Stored with the invariant-style ToString, so a negative number keeps its minus sign.
             set => Settings.SetValue("Take", value.ToString(), "", "int");
@@ -64,8 +63,7 @@ namespace Valvavel.Shared.Models.Server.Settings.Media
             get
             {
                 // bool.ToString writes "False" or "True", and bool.Parse reads both ignoring case.
-                var did = bool.Parse(Settings.GetValue("Alternate", "", false.ToString(), "bool"));
-                return did;
+                return bool.Parse(Settings.GetValue("Alternate", "", false.ToString(), "bool"));
             }
             set => Settings.SetValue("Alternate", value.ToString(), "", "bool");
         }

@@ -30,8 +30,7 @@ namespace Valvavel.Shared.Models.Server.Settings.Base
         {
             get
             {
-                var res = JsonConvert.SerializeObject(this.Settings);
-                return res;
+                return JsonConvert.SerializeObject(this.Settings);
             }
         }
 
