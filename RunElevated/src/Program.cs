@@ -68,15 +68,15 @@ namespace RunElevated
         static string GetArguments(string[] args)
         {
             string arguments = "";
-            int argInit = 1;
+            int firstArgument = 1;
             if (waitForExit)
             {
-                argInit++;
+                firstArgument++;
             }
             // Arguments after the target path (index 1, or 2 when "/wait" was given) are joined
             // with single spaces and a leading space, each quoted (inner quotes and the
             // backslashes before them escaped), so each reaches the target as it was given.
-            for (int x = argInit; x < args.Length; x++)
+            for (int x = firstArgument; x < args.Length; x++)
             {
                 arguments += " \"" + Regex.Replace(Regex.Replace(args[x], @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"";
             }
