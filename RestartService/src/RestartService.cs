@@ -15,8 +15,7 @@ using log4net.Core;
 using System.Text;
 
 namespace RestartService
-
-    {
+{
     public class RestartService
     {
         /// <summary>
@@ -219,7 +218,6 @@ namespace RestartService
 
             log.Info("Find node project folder");
             // The URLs below are built with the port the caller passed, which node gets as PORT.
-            var nodePort = port;
 
             var appInfo = new FileInfo(appPath);
             if (!appInfo.Exists)
@@ -234,21 +232,21 @@ namespace RestartService
                 entryPoint = "/" + entryPoint;
             }
 
-            var indexPath = $"http://localhost:{nodePort}{entryPoint}";
-            var readyPath = $"http://localhost:{nodePort}/ready";
+            var indexPath = $"http://localhost:{port}{entryPoint}";
+            var readyPath = $"http://localhost:{port}/ready";
             log.Info($"StartUrl={indexPath}");
 
             try { 
-                var nodeexeFile = Path.Combine(nodePath, "node.exe");
-                log.Info($"Starting node: {nodeexeFile}");
+                var nodeExeFile = Path.Combine(nodePath, "node.exe");
+                log.Info($"Starting node: {nodeExeFile}");
 
                 var process = new Process();
                 // Only the file name is passed to node because the working directory is set to the
                 // app's own folder, e.g. "tools\\serverinstallerservice\\index.js" becomes
                 // "index.js".
-                process.StartInfo = new ProcessStartInfo(nodeexeFile, appPath.Substring((appPath.LastIndexOf("\\")) + 1));
+                process.StartInfo = new ProcessStartInfo(nodeExeFile, appPath.Substring((appPath.LastIndexOf("\\")) + 1));
                 process.StartInfo.WorkingDirectory = appDir.FullName;
-                process.StartInfo.EnvironmentVariables["PORT"] = nodePort.ToString();
+                process.StartInfo.EnvironmentVariables["PORT"] = port.ToString();
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardInput = false;
                 if (log.IsDebugEnabled)
@@ -343,11 +341,11 @@ namespace RestartService
                 {
                     url = Path.Combine(new DirectoryInfo(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location)).FullName, url.Replace("/","\\"));
                 }
-                var p = new Process();
-                p.StartInfo = new ProcessStartInfo(browserPath);
+                var process = new Process();
+                process.StartInfo = new ProcessStartInfo(browserPath);
                 // Quoted so that paths with spaces reach the browser as one argument.
-                p.StartInfo.Arguments = "\"" + url + "\"";
-                p.Start();
+                process.StartInfo.Arguments = "\"" + url + "\"";
+                process.Start();
             }
         }
 
@@ -453,15 +451,15 @@ namespace RestartService
             log.Info("Register servcie");
             // sc syntax needs a space after each "option=", e.g. "binPath= \"C:\\dir\\svc.exe\"
             // start= auto". args[1] is the service executable relative to the install folder.
-            bool srvRegistred = RunServiceConfig("create", String.Format("binPath= \"{0}\" start= auto", Path.Combine(_serviceInstallationDir, args[1])), "SUCCESS");
+            bool serviceRegistered = RunServiceConfig("create", String.Format("binPath= \"{0}\" start= auto", Path.Combine(_serviceInstallationDir, args[1])), "SUCCESS");
 
-            if (srvRegistred)
+            if (serviceRegistered)
             {
                 log.Info("Set fail options");
                 //If the service crashes try to restart the service, lets hope this works.
-                srvRegistred = RunServiceConfig("failure", "reset= 0 actions= restart/60000", "SUCCESS");
+                serviceRegistered = RunServiceConfig("failure", "reset= 0 actions= restart/60000", "SUCCESS");
             }
-            if (srvRegistred)
+            if (serviceRegistered)
             {
                 log.Info("Service Valvavel Sync 10 is now installed.");
             }
@@ -601,7 +599,7 @@ namespace RestartService
             log.Info("StoppingService Valvavel Sync 10");
             // The match string " " only checks that sc printed anything containing a space. It
             // does not confirm that the service stopped.
-            bool srvStopped = RunServiceConfig("stop", "", " ");
+            bool serviceStopped = RunServiceConfig("stop", "", " ");
             if (ticks > 0)
             {
                 // Ticks are 100 ns units, so 10 seconds is 100,000,000 ticks. The state is polled
@@ -612,7 +610,7 @@ namespace RestartService
                     System.Threading.Thread.Sleep(500);
                 }
             }
-            return srvStopped;
+            return serviceStopped;
         }
 
         private static Boolean StartService(string[] args = null) {
@@ -644,15 +642,15 @@ namespace RestartService
         private static Boolean RunServiceConfig(string command, string arguments, string matchString = "SUCCESS")
         {
             result = "";
-            using (var p = new Process())
+            using (var process = new Process())
             {
                 try
                 {
-                    ProcessStartInfo psi = p.StartInfo;
+                    ProcessStartInfo psi = process.StartInfo;
                     psi.FileName = "sc";
                     psi.RedirectStandardOutput = true;
                     psi.UseShellExecute = false;
-                    p.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
+                    process.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
 
                     // Every sc call targets the fixed service name, quoted because it contains
                     // spaces, e.g. "query \"BelsaZa 10\" ".
@@ -662,14 +660,14 @@ namespace RestartService
                     psi.CreateNoWindow = true;
                     psi.WindowStyle = ProcessWindowStyle.Hidden;
 
-                    p.Start();
-                    p.BeginOutputReadLine();
+                    process.Start();
+                    process.BeginOutputReadLine();
                     log.Info("Read output from command");
                     // WaitForExit() without a timeout also waits for the redirected output to be
                     // read to the end, so result is complete before it is matched below.
-                    p.WaitForExit();
-                    int exit = p.ExitCode;
-                    p.Close();
+                    process.WaitForExit();
+                    int exit = process.ExitCode;
+                    process.Close();
 
                 }
                 catch (Exception ex)
@@ -678,7 +676,7 @@ namespace RestartService
                 }
                 finally
                 {
-                    p.OutputDataReceived -= new DataReceivedEventHandler(process_OutputDataReceived);
+                    process.OutputDataReceived -= new DataReceivedEventHandler(process_OutputDataReceived);
                 }
             }
 
