@@ -15,7 +15,7 @@ namespace Synchronizer {
         public ConfigWindowViewModel ViewModel {
             set {
                 _viewModel = value;
-                this.DataContext = (object)_viewModel;
+                this.DataContext = _viewModel;
             }
         }
 

@@ -240,7 +240,6 @@ namespace Synchronizer {
                     matchingDataSources = datasources.DataSources.Where(a => a.Module == ModuleName).ToList();
                     foreach (var dataSource in matchingDataSources) {
                         var resource = connection.GetResource<DataSource>(dataSource.Id, true);
-                        BaseSettings s = new BaseSettings();
                         var value = resource.Settings.GetValue("Path");
 
                         // Data sources with an empty Path are left out of the list, but Save still
@@ -264,9 +263,9 @@ namespace Synchronizer {
 
         private bool GetRegistryValue(RegistryKey key, string name, out string value) {
             value = null;
-            var tempvalue = key.GetValue(name);
-            if (tempvalue != null) {
-                value = tempvalue.ToString();
+            var registryValue = key.GetValue(name);
+            if (registryValue != null) {
+                value = registryValue.ToString();
                 return true;
             }
             return false;
@@ -302,7 +301,6 @@ namespace Synchronizer {
                     bool wasFound = false;
                     foreach (var dataSource in matchingDataSources) {
                         var resource = connection.GetResource<DataSource>(dataSource.Id, true);
-                        var s = new BaseSettings();
                         // Paths are compared with ToUpper, so "\\srv\A" and "\\SRV\a" count as the
                         // same folder.
                         if ((resource.Settings.GetValue("Path") ?? "").ToUpper() == folder.FullName.ToUpper()) {
@@ -343,19 +341,18 @@ namespace Synchronizer {
                 // source in place.
                 foreach (var dataSource in matchingDataSources) {
                     var datasource = connection.GetResource<DataSource>(dataSource.Id, true);
-                    var s = new BaseSettings();
-                    s = datasource.Settings;
+                    var settings = datasource.Settings;
                     var wasFound = false;
                     foreach (var folder in SynchFolderList) {
-                        if ((s.GetValue("Path") ?? "").ToUpper() == folder.FullName.ToUpper()) {
+                        if ((settings.GetValue("Path") ?? "").ToUpper() == folder.FullName.ToUpper()) {
                             wasFound = true;
                             break;
                         }
                     }
                     if (!wasFound) {
-                        var ok = connection.DeleteResource<DataSource>(dataSource.Id, false);
-                        if (!ok) {
-                            MessageBox.Show("Failed to delete datasource for path \"" + s.GetValue("Path") + "\" with error: " + ok.ToString());
+                        var deleted = connection.DeleteResource<DataSource>(dataSource.Id, false);
+                        if (!deleted) {
+                            MessageBox.Show("Failed to delete datasource for path \"" + settings.GetValue("Path") + "\" with error: " + deleted.ToString());
                             return false;
                         }
                     }
