@@ -275,16 +275,16 @@ namespace SolreVan
             FileInfo restart = new FileInfo(Path.Combine(conf.StorageSettings.GetFolder(FOLDERS.Running).FullName, "RestartService.exe"));
             if (restart.Exists)
             {
-                FileInfo fi = new FileInfo(Path.Combine(conf.StorageSettings.GetFolder(FOLDERS.Temp).FullName, "RestartService.exe"));
-                restart.CopyTo(fi.FullName, true);
+                FileInfo restartCopy = new FileInfo(Path.Combine(conf.StorageSettings.GetFolder(FOLDERS.Temp).FullName, "RestartService.exe"));
+                restart.CopyTo(restartCopy.FullName, true);
                 FileInfo log4net = new FileInfo(Path.Combine(conf.StorageSettings.GetFolder(FOLDERS.Running).FullName, "log4net.dll"));
                 log4net.CopyTo(Path.Combine(conf.StorageSettings.GetFolder(FOLDERS.Temp).FullName, "log4net.dll"), true);
-                log.Debug($"Upgrade start process {fi.FullName}");
+                log.Debug($"Upgrade start process {restartCopy.FullName}");
                 var process = new Process
                 {
                     StartInfo = new ProcessStartInfo
                     {
-                        FileName = fi.FullName,
+                        FileName = restartCopy.FullName,
                         Arguments = "/upgrade \"" + msiFile.FullName + "\""
                     }
                 };
@@ -301,13 +301,13 @@ namespace SolreVan
                 ServiceName = service.Name;
                 ServiceVersion = service.Version;
                 bool changeConf = false;
-                foreach (string s in service.Settings.GetKeys())
+                foreach (string key in service.Settings.GetKeys())
                 {
-                    string serverconf = ServerConfiguration.Instance.Settings.GetValue(s);
-                    string serviceconf = service.Settings.GetValue(s);
-                    if (serverconf != serviceconf)
+                    string configuredValue = ServerConfiguration.Instance.Settings.GetValue(key);
+                    string serverValue = service.Settings.GetValue(key);
+                    if (configuredValue != serverValue)
                     {
-                        ServerConfiguration.Instance.Settings.SetValue(s, serviceconf);
+                        ServerConfiguration.Instance.Settings.SetValue(key, serverValue);
                         changeConf = true;
                     }
                 }

@@ -71,10 +71,10 @@ namespace SolreVan.Configuration
 
                 var path = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
                 var configPath = Path.Combine(path, Valvavel.Utils.Constants.CONFIG_FOLDER);
-                var di = new DirectoryInfo(configPath);
+                var configDirectory = new DirectoryInfo(configPath);
                 // The folder is created here because the constructor may write the file before
                 // anything else has made it.
-                if (!di.Exists) di.Create();
+                if (!configDirectory.Exists) configDirectory.Create();
                 _fileName = Path.Combine(configPath, _fileName);         
             }
             return _fileName;

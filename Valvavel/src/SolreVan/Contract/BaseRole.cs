@@ -50,7 +50,7 @@ namespace SolreVan.Contract
             // Serialised before defaults are applied, so a difference with after shows that
             // defaults added or altered values.
             var before = baseSettings.ToJsonString();
-            var settings = baseSettings.To<T>()!;
+            var settings = baseSettings.To<T>();
 
             var changesInSettings = RemoveOldSettings(baseSettings);
             

@@ -105,7 +105,7 @@ namespace SolreVan.Core
         /// </summary>
         private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            var plugin = Path.Combine(
+            var pluginFolder = Path.Combine(
                 Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),
                 "plugins");
             var dllName = args.Name.Split(",".ToCharArray());
@@ -114,7 +114,7 @@ namespace SolreVan.Core
                 return null;
             }
 
-            var dllFilePath = Path.Combine(plugin, dllName[0] + ".dll");
+            var dllFilePath = Path.Combine(pluginFolder, dllName[0] + ".dll");
 
             return !new FileInfo(dllFilePath).Exists ? null : Assembly.LoadFrom(dllFilePath);
         }

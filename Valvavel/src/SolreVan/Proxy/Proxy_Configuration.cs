@@ -42,8 +42,9 @@ namespace SolreVan.Proxy
         /// </summary>
         private void Proxy_Configuration_Load(object sender, EventArgs e)
         {
-            // Setting Checked fires radioButton_CheckedChanged, which clears the text boxes for non-custom
-            // modes. The text boxes are therefore filled only after the radio buttons are set.
+            // Setting Checked fires radioButton_CheckedChanged, which clears the text boxes for
+            // non-custom modes. The text boxes are therefore filled only after the radio buttons are
+            // set.
             radioButton_IE.Checked = ServerConf.UseProxy && String.IsNullOrEmpty(ServerConf.ProxyAddress);
             radioButton_CUSTOM.Checked = ServerConf.UseProxy && !String.IsNullOrEmpty(ServerConf.ProxyAddress);
             radioButton_NO.Checked = !ServerConf.UseProxy;
