@@ -52,10 +52,10 @@ namespace QuataVel.Helpers
             string name = (host ?? string.Empty).Trim();
 
             // Drops a port, so "au.valvavelcloud.com:443" still matches the Australian host.
-            int port = name.IndexOf(':');
-            if (port >= 0)
+            int portSeparator = name.IndexOf(':');
+            if (portSeparator >= 0)
             {
-                name = name.Substring(0, port);
+                name = name.Substring(0, portSeparator);
             }
 
             if (string.Equals(name, AustraliaHost, StringComparison.OrdinalIgnoreCase))

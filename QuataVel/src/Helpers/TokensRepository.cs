@@ -121,10 +121,10 @@ namespace QuataVel.Helpers
                 byte[] entropy = null;
                 byte[] dataToEncrypt = Encoding.UTF8.GetBytes(data);
 
-                byte[] stringForSaving = ProtectedData.Protect(
+                byte[] protectedBytes = ProtectedData.Protect(
                     dataToEncrypt, entropy, DataProtectionScope.LocalMachine);
 
-                var encodedData = Convert.ToBase64String(stringForSaving);
+                var encodedData = Convert.ToBase64String(protectedBytes);
 
                 // written to a scratch file first and then swapped in, so a reader never
                 // finds a half-written login file
