@@ -521,15 +521,15 @@ namespace RestartService
             logFile = logFile.Replace("[LOG_LEVEL]", "DEBUG");
 
             // Write the new config file
-            FileStream f2 = logConfig.Create();
+            FileStream fileStream = logConfig.Create();
 
-            StreamWriter s2 = new StreamWriter(f2);
+            StreamWriter streamWriter = new StreamWriter(fileStream);
 
-            s2.Write(logFile);
+            streamWriter.Write(logFile);
 
             // Fulush and close this file
-            s2.Close();
-            f2.Close();
+            streamWriter.Close();
+            fileStream.Close();
 
             // Config the logger 
             log4net.Config.XmlConfigurator.Configure(logConfig);
