@@ -421,9 +421,9 @@ namespace Valvavel.Server.Roles.InputRole
                 {
                     // Each value is written into the live settings object and then saved, so the
                     // change takes effect without recreating the plugin.
-                    foreach (var svc in plugin.Settings.GetValues())
+                    foreach (var setting in plugin.Settings.GetValues())
                     {
-                        installedPlugin.PluginSettings.SetValue(svc);
+                        installedPlugin.PluginSettings.SetValue(setting);
                     }
                     installedPlugin.GetConfig().Save();
                 }
