@@ -557,7 +557,7 @@ namespace SolreVan
             Service serviceObject = new Service();
             try
             {
-                var fileInfo = new FileInfo(Path.Combine(ServerConfiguration.RunningDir, "config", "BelsaZa.config"));
+                var fileInfo = new FileInfo(Path.Combine(ServerConfiguration.RunningDir, Valvavel.Utils.Constants.CONFIG_FOLDER, Constants.ConfigName + ".config"));
                 if (fileInfo.Exists)
                 {
                     string json = File.ReadAllText(fileInfo.FullName);
@@ -577,7 +577,7 @@ namespace SolreVan
             {
                 try
                 {
-                    FileInfo configFile = new FileInfo(Path.Combine(ServerConfiguration.RunningDir, "config", "BelsaZa.config"));
+                    FileInfo configFile = new FileInfo(Path.Combine(ServerConfiguration.RunningDir, Valvavel.Utils.Constants.CONFIG_FOLDER, Constants.ConfigName + ".config"));
                     string json = JsonConvert.SerializeObject(service, Formatting.Indented);
                     File.WriteAllText(configFile.FullName, json, Encoding.UTF8);
                     Valvavel.Utils.Tools.Files.AllowAllUsersAccess(configFile);

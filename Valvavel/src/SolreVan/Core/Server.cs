@@ -94,7 +94,7 @@ namespace SolreVan.Core
             }
 
             // After recording the crash the process exits with code 0.
-            EventLog.WriteEntry("Valvavel Sync 10", "Unhandled exception", EventLogEntryType.Error);
+            EventLog.WriteEntry(Constants.ServerServiceName, "Unhandled exception", EventLogEntryType.Error);
             Environment.Exit(0);
         }
 
@@ -218,7 +218,7 @@ namespace SolreVan.Core
 
             try
             {
-                EventLog.WriteEntry("Valvavel Sync 10", "Valvavel Sync stopped");
+                EventLog.WriteEntry(Constants.ServerServiceName, "Valvavel Sync stopped");
             }
             catch { }
         }
@@ -280,7 +280,7 @@ namespace SolreVan.Core
             try
             {
                 EventLog.WriteEntry(
-                    "Valvavel Sync 10",
+                    Constants.ServerServiceName,
                     "Valvavel Sync started and logging initiated to: " +
                     logFolder.FullName);
             }
