@@ -505,7 +505,7 @@ namespace Valvavel.Utils.Json
                     {
                         // The single downloaded image is converted into both the plain and the
                         // "_300" PNG thumbnails, and then the temporary file is removed.
-                        ImageConversion.ConvertImage( tmpThumbFilePath, thumbnailFilePath, PngFormat.Instance, 640, 360, 100, 0, AldeVel.Models.Common.FitModes.FitForceThumbnail );
+                        ImageConversion.ConvertImage( tmpThumbFilePath, thumbnailFilePath, PngFormat.Instance, AldeVel.Constants.ThumbnailWidth, AldeVel.Constants.ThumbnailHeight, 100, 0, AldeVel.Models.Common.FitModes.FitForceThumbnail );
                         ImageConversion.ConvertImage(tmpThumbFilePath, thumbnailFilePathLarge, PngFormat.Instance, 300, 300, 100, 0, AldeVel.Models.Common.FitModes.FitForceThumbnail);
                         //  Cleanup temporary files from server
                         tmpThumbFilePath.Delete();
